@@ -1,0 +1,57 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Ixnetix
+{
+    public partial class DoubleNumericUpDown : UserControl
+    {
+        private double _value = 1;
+        private double _step = 0.2;
+        private const double MinValue = 0.6;
+        private const double MaxValue = 10;
+        public event EventHandler ValueChanged;
+        public double Value
+        {
+            get { return _value; }
+            // Every set updates the text box and raises ValueChanged, including the constructor's
+            // Value = 1.
+            set { _value = value; numericTextBox.Text = Value.ToString(); OnValueChanged(); }
+        }
+        public double Step
+        {
+            get { return _step; }
+            set { _step = (double)value; }
+        }
+        public DoubleNumericUpDown()
+        {
+            InitializeComponent();
+            this.DataContext = this;
+            Value = 1;
+        }
+        protected virtual void OnValueChanged()
+        {
+            ValueChanged?.Invoke(this, EventArgs.Empty);
+        }
+        private void IncreaseValue(object sender, RoutedEventArgs e)
+        {
+            // The check is made before adding, so Value can pass MaxValue by less than one Step,
+            // e.g. 9.9 + 0.2 = 10.1.
+            if (Value < MaxValue)
+            {
+                Value += Step;
+                numericTextBox.Text = Value.ToString();
+            }
+        }
+        private void DecreaseValue(object sender, RoutedEventArgs e)
+        {
+            // Steps down only when the result stays at or above MinValue: with Step 0.2, 0.8 goes
+            // to 0.6 but 0.7 stays.
+            if (Value >= MinValue + Step)
+            {
+                Value -= Step;
+            }
+            numericTextBox.Text = Value.ToString();
+        }
+    }
+}
