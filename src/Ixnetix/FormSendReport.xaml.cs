@@ -230,7 +230,7 @@ namespace Ixnetix
 					{
 						mw.textBlock_sendStatus.Text = "Данные об ошибке отправить не удалось, будет открыта папка с архивом, который вы можете самостоятельно отправить в чат Склад-Плюс или на email указанные на сайте.\n " +  parsedJson["error"].ToString();
 						mw.textBlock_sendStatusDescription.Text = "Ошибка";
-						mw.image_sendStatus.Source = (DrawingImage)mw.Resources["NotWork"];
+						mw.image_sendStatus.Source = (DrawingImage)mw.Resources["notWork"];
 
 
 						// открываем папку с архивом
@@ -272,7 +272,7 @@ namespace Ixnetix
 					{
 						mw.Log("sendAnalizeDataToServer Json error " + responseStr);
 						mw.textBlock_sendStatus.Text = "Данные об ошибке отправлены";
-						mw.image_sendStatus.Source = (DrawingImage)mw.Resources["NotWork"];
+						mw.image_sendStatus.Source = (DrawingImage)mw.Resources["notWork"];
 						DialogResult = true;
 						Close();
 						return;
@@ -298,7 +298,7 @@ namespace Ixnetix
 				}
 				mw.textBlock_sendStatus.Text = "Данные об ошибке отправить не удалось, будет открыта папка с архивом, который вы можете самостоятельно отправить в чат Склад-Плюс или на email указанные на сайте.";
 				mw.textBlock_sendStatusDescription.Text = "Неизвестная ошибка";
-				mw.image_sendStatus.Source = (DrawingImage)mw.Resources["NotWork"];
+				mw.image_sendStatus.Source = (DrawingImage)mw.Resources["notWork"];
 
 				// открываем папку с архивом
 				try
@@ -333,7 +333,7 @@ namespace Ixnetix
 			// Проверяем, является ли sender вашим конкретным RadioButton
 			if (radioButton == radioButton_errorOcr)
 			{
-				if(_mode == MARKETPLACE_MODE.WBDESKTOP)
+				if(_mode == MARKETPLACE_MODE.WILDBERRIES_DESKTOP)
 				{
 					textBlock_recomendation.Text = "Для корректной работы в WBDesktop необходимо произвести корректировку, нажав одноименную кнопку на панели настройки программы. " +
 						"Так же необходимо, чтобы WBDesktop был открыт на весь экран вашего компьютера и чтобы в процессе работы номер ячейки был виден полностью и не был задвинут за пределы экрана, не закрыт другими окнами. ";
@@ -349,7 +349,7 @@ namespace Ixnetix
 			}
 			if (radioButton == radioButton_errorScan)
 			{
-				if (_mode == MARKETPLACE_MODE.WBDESKTOP)
+				if (_mode == MARKETPLACE_MODE.WILDBERRIES_DESKTOP)
 				{
 					textBlock_recomendation.Text = "Для корректной работы в WBDesktop необходимо произвести корректировку, нажав одноименную кнопку на панели настройки программы. " +
 						"Так же необходимо, чтобы WBDesktop был открыт на весь экран вашего компьютера и чтобы в процессе работы номер ячейки был виден полностью и не был задвинут за пределы экрана, не закрыт другими окнами. ";

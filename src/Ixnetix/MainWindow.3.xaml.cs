@@ -1,6 +1,6 @@
 namespace Ixnetix
 {
-    public partial class MainWindow : System.Windows.Window, System.Windows.Markup.IComponentConnector
+    public partial class MainWindow : System.Windows.Window
     {
         /// <summary>
         /// Получение квадрата поля на Рабочем столе которое состоит из белых пикселей
@@ -218,7 +218,7 @@ namespace Ixnetix
 
             // The horizontal band is the set of rows that contain the reference colour, with a run
             // threshold of 1.
-            System.Collections.Generic.List<Range> parallelyRangeArray = getListRangeYColor(ref bitmap, color: System.Drawing.ColorTranslator.FromHtml("#0A1B2B"), minimalFieldMod: 1, fixedBetweenValue: fixedBetweenValue);
+            System.Collections.Generic.List<Range> parallelyRangeArray = getListRangeYColor(ref bitmap, color: System.Drawing.ColorTranslator.FromHtml("#0A1B2B"), threshold: 1, fixedBetweenValue: fixedBetweenValue);
             //Если не нашли пересечений по x
             if (parallelyRangeArray.Count == 0)
             {
@@ -241,7 +241,7 @@ namespace Ixnetix
                 }
             }
             //Определяем границы искомой квадратной фигуры
-            System.Collections.Generic.List<Range> xFieldsArray = getListRangeXColor(ref bitmap, color: color, mainParallelyRange: selectedMaxLine, minimalFieldMod: 1, fixedBetweenValue: fixedBetweenValue);
+            System.Collections.Generic.List<Range> xFieldsArray = getListRangeXColor(ref bitmap, color: color, rangeYLimit: selectedMaxLine, threshold: 1, fixedBetweenValue: fixedBetweenValue);
             if (xFieldsArray.Count == 0)
             {
                 return new System.Collections.Generic.List<RangeStruct>();
@@ -265,7 +265,7 @@ namespace Ixnetix
             int width = bitmap.Width;
             int height = bitmap.Height;
             // The negative variant is used here to find the row band against the reference colour.
-            System.Collections.Generic.List<Range> parallelyRangeArray = getListRangeYColorNegative(ref bitmap, color: System.Drawing.ColorTranslator.FromHtml("#EFF1F4"), minimalFieldMod: 1, fixedBetweenValue: fixedBetweenValue);
+            System.Collections.Generic.List<Range> parallelyRangeArray = getListRangeYColorNegative(ref bitmap, color: System.Drawing.ColorTranslator.FromHtml("#EFF1F4"), threshold: 1, fixedBetweenValue: fixedBetweenValue);
             //Если не нашли пересечений по x
             if (parallelyRangeArray.Count == 0)
             {
@@ -284,7 +284,7 @@ namespace Ixnetix
                 }
             }
             //Определяем границы искомой квадратной фигуры
-            System.Collections.Generic.List<Range> xFieldsArray = getListRangeXColor(ref bitmap, color: color, mainParallelyRange: selectedMaxLine, minimalFieldMod: 1, fixedBetweenValue: fixedBetweenValue);
+            System.Collections.Generic.List<Range> xFieldsArray = getListRangeXColor(ref bitmap, color: color, rangeYLimit: selectedMaxLine, threshold: 1, fixedBetweenValue: fixedBetweenValue);
             if (xFieldsArray.Count == 0)
             {
                 return new System.Collections.Generic.List<RangeStruct>();

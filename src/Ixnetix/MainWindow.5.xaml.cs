@@ -20,7 +20,6 @@ using Newtonsoft.Json.Linq;
 using Tesseract;
 using System.Runtime.Remoting.Messaging;
 using System.Management;
-using MyCell.control;
 using Application = System.Windows.Application;
 
 using System.Threading.Tasks;
@@ -210,24 +209,6 @@ namespace Ixnetix
                     ShowNotification("Уведомление \"Моя ячейка\"", "Ошибка при передаче данных серверу, приложение будет закрыто. Exception: " + e.Message, NotificationType.Information);
                     this.Close();
                 }
-            }
-        }
-
-        enum RESULT_NET
-        {
-            OK,
-            ERROR,
-            EXCEPTION,
-        }
-
-        class ResultFunction
-        {
-            public RESULT_NET result;
-            public string info;
-
-            public ResultFunction(RESULT_NET result_, string info_)
-            {
-                result = result_; info = info_;
             }
         }
 
@@ -489,7 +470,7 @@ namespace Ixnetix
             {
                 string json = JsonConvert.SerializeObject(dictionary);
                 byte[] encrypted = EncryptStringToBytes_Aes(json, EncryptionKey);
-                File.WriteAllBytes(filePath, encrypted);
+                System.IO.File.WriteAllBytes(filePath, encrypted);
             }
             catch (Exception ex)
             {
@@ -501,7 +482,7 @@ namespace Ixnetix
             var dictionary = new Dictionary<string, string>();
             try
             {
-                byte[] encrypted = File.ReadAllBytes(filePath);
+                byte[] encrypted = System.IO.File.ReadAllBytes(filePath);
                 string decrypted = DecryptStringFromBytes_Aes(encrypted, EncryptionKey);
                 dictionary = JsonConvert.DeserializeObject<Dictionary<string, string>>(decrypted);
             }

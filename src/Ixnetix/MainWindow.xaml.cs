@@ -392,12 +392,12 @@ namespace Ixnetix
                 var bitmap = writer.Write(data);
                 // Text is added below first and the "В-Т" mark above afterwards, so for returns
                 // the mark sits on top of the caption and barcode.
-                bitmap = addTextToBottom(bitmap, data, Ixnetix.point.fontSize);
+                bitmap = addTextToBottom(bitmap, data, point.fontSize);
 
 
                 if (toggleSwitch_Vozvrat.IsChecked.Value)
                 {
-                    bitmap = addTextToTop(bitmap, "В-Т", Ixnetix.point.fontSize);
+                    bitmap = addTextToTop(bitmap, "В-Т", point.fontSize);
                 }
                 return (bitmap);
             }
@@ -423,12 +423,12 @@ namespace Ixnetix
                 Directory.CreateDirectory(basePath);
                 customConfigPath = System.IO.Path.Combine(basePath, filenameConfig);
                 Log("customConfigPath: " + customConfigPath);
-                if (File.Exists(customConfigPath))
+                if (System.IO.File.Exists(customConfigPath))
                 {
                     // The old file is deleted so the following save writes a fresh one; only mode
                     // and Tutorial are set here, and dataSafe keeps any other keys it already held
                     // in memory.
-                    File.Delete(customConfigPath);
+                    System.IO.File.Delete(customConfigPath);
                 }
 
                 // mode 1 is cast to MARKETPLACE_MODE when readConfig reads it back.
@@ -500,7 +500,7 @@ namespace Ixnetix
             customConfigPath = System.IO.Path.Combine(basePath, filenameConfig);
             // A missing config file is recreated with defaults; restoreConfig calls readConfig
             // again, which now finds the file and goes on.
-            if (!File.Exists(customConfigPath))
+            if (!System.IO.File.Exists(customConfigPath))
             {
                 restoreConfig();
                 return;
@@ -808,7 +808,7 @@ namespace Ixnetix
                     {
                         // The relative path "Log.txt" is resolved against the current working
                         // directory, so this deletes the log there once per daily check.
-                        File.Delete("Log.txt");
+                        System.IO.File.Delete("Log.txt");
 
                     }
                     catch
@@ -823,7 +823,7 @@ namespace Ixnetix
                     Log("Need update time before this day");
                     try
                     {
-                        File.Delete("Log.txt");
+                        System.IO.File.Delete("Log.txt");
 
                     }
                     catch
@@ -837,7 +837,7 @@ namespace Ixnetix
             {
                 try
                 {
-                    File.Delete("Log.txt");
+                    System.IO.File.Delete("Log.txt");
 
                 }
                 catch
@@ -860,7 +860,7 @@ namespace Ixnetix
         {
             using (Stream input = System.Reflection.Assembly.GetExecutingAssembly().
          GetManifestResourceStream(resourceName))
-            using (Stream output = File.Create(fileName))
+            using (Stream output = System.IO.File.Create(fileName))
             {
                 // File.Create runs before the null check, so a missing resource still leaves an
                 // empty file at fileName.
@@ -1104,12 +1104,12 @@ namespace Ixnetix
                 // by GetTempFileName.
                 tempFilePath = System.IO.Path.ChangeExtension(System.IO.Path.GetTempFileName(), ".exe");
             }
-            while (File.Exists(tempFilePath));
+            while (System.IO.File.Exists(tempFilePath));
 
             // The file is created and closed before WriteAllBytes writes the embedded updater
             // bytes into it.
-            File.Create(tempFilePath).Close();
-            File.WriteAllBytes(tempFilePath, Properties.Resources.Updater);
+            System.IO.File.Create(tempFilePath).Close();
+            System.IO.File.WriteAllBytes(tempFilePath, Properties.Resources.Updater);
 
             // The updater gets the current working directory quoted as its only argument, so paths
             // with spaces survive; this assumes the working directory is the install folder.

@@ -1,4 +1,3 @@
-using Static;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -10,7 +9,6 @@ using Notification.Wpf;
 using Newtonsoft.Json;
 using System.Windows.Forms;
 using System.Windows.Controls;
-using Cell;
 using System.IO.Compression;
 using System.Drawing.Printing;
 using System.Drawing.Imaging;
