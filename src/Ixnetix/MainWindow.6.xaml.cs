@@ -694,13 +694,13 @@ namespace Ixnetix
 
             // Заголовок окна
             StackPanel header = new StackPanel { Orientation = Orientation.Horizontal };
-            button_settings = new Button();
+            button_settings = new Button { Content = "Настройки", Visibility = Visibility.Collapsed };
             button_settings.Click += new RoutedEventHandler(button_settings_Click);
             header.Children.Add(button_settings);
-            button_close = new Button();
+            button_close = new Button { Content = "✕", ToolTip = "Закрыть программу" };
             button_close.Click += new RoutedEventHandler(button_close_Click);
             header.Children.Add(button_close);
-            textBox_title = new TextBlock();
+            textBox_title = new TextBlock { Text = "Моя ячейка" };
             header.Children.Add(textBox_title);
             Grid.SetRow(header, 0);
             root.Children.Add(header);
@@ -708,17 +708,19 @@ namespace Ixnetix
             // Страница входа
             grid_loginPage = new Grid();
             StackPanel loginPanel = new StackPanel();
-            label_forgetPassword = new Hyperlink();
+            label_forgetPassword = new Hyperlink(new Run("Обучение"));
             label_forgetPassword.Click += new RoutedEventHandler(label_forgetPassword_Click);
             loginPanel.Children.Add(new TextBlock(label_forgetPassword));
-            textBox_login = new TextBox();
+            loginPanel.Children.Add(new TextBlock { Text = "Логин" });
+            textBox_login = new TextBox { ToolTip = "Логин сотрудника" };
             loginPanel.Children.Add(textBox_login);
-            textBox_password = new PasswordBox();
+            loginPanel.Children.Add(new TextBlock { Text = "Пароль" });
+            textBox_password = new PasswordBox { ToolTip = "Пароль сотрудника" };
             textBox_password.PreviewKeyDown += new KeyEventHandler(textBox_password_PreviewKeyDown);
             loginPanel.Children.Add(textBox_password);
-            checkBox_remember = new CheckBox();
+            checkBox_remember = new CheckBox { Content = "Запомнить меня" };
             loginPanel.Children.Add(checkBox_remember);
-            button_login = new Button();
+            button_login = new Button { Content = "Войти" };
             button_login.Click += new RoutedEventHandler(button_login_Click);
             loginPanel.Children.Add(button_login);
             grid_loginPage.Children.Add(loginPanel);
@@ -726,19 +728,19 @@ namespace Ixnetix
             root.Children.Add(grid_loginPage);
 
             // Страница выбора ПВЗ
-            grid_pvzChangePage = new Grid();
+            grid_pvzChangePage = new Grid { Visibility = Visibility.Collapsed, Background = System.Windows.Media.Brushes.White };
             StackPanel pvzPanel = new StackPanel();
             grid_fadeMessage_ = new Grid();
-            textBox_error_ = new TextBlock();
+            textBox_error_ = new TextBlock { Text = "Выберите ПВЗ" };
             grid_fadeMessage_.Children.Add(textBox_error_);
             pvzPanel.Children.Add(grid_fadeMessage_);
             listView_pvz = new ListView();
             listView_pvz.MouseDoubleClick += new MouseButtonEventHandler(listView_pvz_MouseDoubleClick);
             pvzPanel.Children.Add(listView_pvz);
-            button_pvzChangeOk = new Button();
+            button_pvzChangeOk = new Button { Content = "Выбрать" };
             button_pvzChangeOk.Click += new RoutedEventHandler(button_pvzChangeOk_Click);
             pvzPanel.Children.Add(button_pvzChangeOk);
-            button_pvzChangeCancel = new Button();
+            button_pvzChangeCancel = new Button { Content = "Отмена" };
             button_pvzChangeCancel.Click += new RoutedEventHandler(button_pvzChangeCancel_Click);
             pvzPanel.Children.Add(button_pvzChangeCancel);
             grid_pvzChangePage.Children.Add(pvzPanel);
@@ -746,11 +748,11 @@ namespace Ixnetix
             root.Children.Add(grid_pvzChangePage);
 
             // Рабочая страница
-            grid_workPage = new Grid();
+            grid_workPage = new Grid { Visibility = Visibility.Collapsed };
             StackPanel workPanel = new StackPanel();
-            textBlock_printedEtiketka = new TextBlock();
+            textBlock_printedEtiketka = new TextBlock { Text = "Распечатано: 0" };
             workPanel.Children.Add(textBlock_printedEtiketka);
-            textBlock_etiketka = new TextBlock();
+            textBlock_etiketka = new TextBlock { Text = "Этикеток: 0" };
             workPanel.Children.Add(textBlock_etiketka);
             textBlock_printer = new TextBlock();
             workPanel.Children.Add(textBlock_printer);
@@ -762,13 +764,13 @@ namespace Ixnetix
             StackPanel tabPanel = new StackPanel();
 
             StackPanel tabButtons = new StackPanel { Orientation = Orientation.Horizontal };
-            button_tabAuto = new Button();
+            button_tabAuto = new Button { Content = "Автоматическая печать" };
             button_tabAuto.Click += new RoutedEventHandler(button_tabAuto_Click);
             tabButtons.Children.Add(button_tabAuto);
-            button_tabShtrih = new Button();
+            button_tabShtrih = new Button { Content = "Штрихкод / QR" };
             button_tabShtrih.Click += new RoutedEventHandler(button_tabShtrih_Click);
             tabButtons.Children.Add(button_tabShtrih);
-            button_tabNumeric = new Button();
+            button_tabNumeric = new Button { Content = "Нумерация" };
             button_tabNumeric.Click += new RoutedEventHandler(button_tabNumeric_Click);
             tabButtons.Children.Add(button_tabNumeric);
             tabPanel.Children.Add(tabButtons);
@@ -776,11 +778,11 @@ namespace Ixnetix
             // Вкладка автоматической печати
             grid_tabAuto = new Grid();
             StackPanel autoPanel = new StackPanel();
-            numericCorrectGorisontal_auto = new NumericUpDown();
+            numericCorrectGorisontal_auto = new NumericUpDown { ToolTip = "Смещение печати по горизонтали, мм" };
             autoPanel.Children.Add(numericCorrectGorisontal_auto);
-            numericCorrectVertical_auto = new NumericUpDown();
+            numericCorrectVertical_auto = new NumericUpDown { ToolTip = "Смещение печати по вертикали, мм" };
             autoPanel.Children.Add(numericCorrectVertical_auto);
-            button_sendAnaliticData = new Button();
+            button_sendAnaliticData = new Button { Content = "Сообщить об ошибке" };
             button_sendAnaliticData.Click += new RoutedEventHandler(button_sendAnaliticData_Click);
             autoPanel.Children.Add(button_sendAnaliticData);
             border_previewPrintAuto = new Border();
@@ -789,21 +791,21 @@ namespace Ixnetix
             autoPanel.Children.Add(border_previewPrintAuto);
             image_Work = new System.Windows.Controls.Image();
             autoPanel.Children.Add(image_Work);
-            textBox_statusNotWork = new TextBlock();
+            textBox_statusNotWork = new TextBlock { Text = "Автоматическое распознавание остановлено" };
             autoPanel.Children.Add(textBox_statusNotWork);
-            textBox_statusWork = new TextBlock();
+            textBox_statusWork = new TextBlock { Text = "Автоматическое распознавание запущено", Visibility = Visibility.Collapsed };
             autoPanel.Children.Add(textBox_statusWork);
-            textBox_statusDescript = new TextBlock();
+            textBox_statusDescript = new TextBlock { Text = "Программа следит за экраном и печатает номер ячейки, как только он появится", Visibility = Visibility.Collapsed };
             autoPanel.Children.Add(textBox_statusDescript);
-            textBox_settingsPrint_porog = new TextBlock();
+            textBox_settingsPrint_porog = new TextBlock { Text = "Минимальный номер для печати" };
             autoPanel.Children.Add(textBox_settingsPrint_porog);
-            textBox_settingsPrint_defis = new TextBlock();
+            textBox_settingsPrint_defis = new TextBlock { Text = "OZON: печать номера после дефиса" };
             autoPanel.Children.Add(textBox_settingsPrint_defis);
 
             button_settingsPrint = new Button();
             button_settingsPrint.Click += new RoutedEventHandler(button_settingsPrint_Click);
             border_button_settingsPrint = new Border();
-            textBlock_border_button_settingsPrint = new TextBlock();
+            textBlock_border_button_settingsPrint = new TextBlock { Text = "Настройки печати" };
             border_button_settingsPrint.Child = textBlock_border_button_settingsPrint;
             button_settingsPrint.Content = border_button_settingsPrint;
             autoPanel.Children.Add(button_settingsPrint);
@@ -818,7 +820,7 @@ namespace Ixnetix
             button_Start.Content = startContent;
             autoPanel.Children.Add(button_Start);
 
-            button_Stop = new Button();
+            button_Stop = new Button { Content = "Остановить программу", Visibility = Visibility.Collapsed };
             button_Stop.Click += new RoutedEventHandler(button_Stop_Click);
             autoPanel.Children.Add(button_Stop);
 
@@ -832,56 +834,56 @@ namespace Ixnetix
             tabPanel.Children.Add(grid_tabAuto);
 
             // Вкладка печати штрихкода
-            grid_tabPrinterShtrih = new Grid();
+            grid_tabPrinterShtrih = new Grid { Visibility = Visibility.Collapsed };
             StackPanel shtrihPanel = new StackPanel();
-            numericCorrectGorisontal_shtrih = new NumericUpDown();
+            numericCorrectGorisontal_shtrih = new NumericUpDown { ToolTip = "Смещение штрихкода по горизонтали, мм" };
             shtrihPanel.Children.Add(numericCorrectGorisontal_shtrih);
-            numericCorrectVertical_shtrih = new NumericUpDown();
+            numericCorrectVertical_shtrih = new NumericUpDown { ToolTip = "Смещение штрихкода по вертикали, мм" };
             shtrihPanel.Children.Add(numericCorrectVertical_shtrih);
-            numericCorrectMarginLeftRight_shtrih = new NumericUpDown();
+            numericCorrectMarginLeftRight_shtrih = new NumericUpDown { ToolTip = "Отступ штрихкода от краёв этикетки, мм" };
             shtrihPanel.Children.Add(numericCorrectMarginLeftRight_shtrih);
-            toggleSwitch_Vozvrat = new ToggleButton();
+            toggleSwitch_Vozvrat = new ToggleButton { Content = "Возврат (В-Т)" };
             toggleSwitch_Vozvrat.Click += new RoutedEventHandler(toggleSwitch_Vozvrat_Click);
             shtrihPanel.Children.Add(toggleSwitch_Vozvrat);
-            comboBox_typeShtrih = new ComboBox();
+            comboBox_typeShtrih = new ComboBox { ItemsSource = new[] { "Code 128", "QR" }, ToolTip = "Тип кода" };
             comboBox_typeShtrih.SelectionChanged += new SelectionChangedEventHandler(comboBox_typeShtrih_SelectionChanged);
             shtrihPanel.Children.Add(comboBox_typeShtrih);
             border_previewShtrih = new Border();
             image_previewPrintShtrih = new System.Windows.Controls.Image();
             border_previewShtrih.Child = image_previewPrintShtrih;
             shtrihPanel.Children.Add(border_previewShtrih);
-            textBox_shtrihData = new TextBox();
+            textBox_shtrihData = new TextBox { ToolTip = "Данные для кодирования" };
             textBox_shtrihData.TextChanged += new TextChangedEventHandler(textBox_shtrihData_TextChanged);
             shtrihPanel.Children.Add(textBox_shtrihData);
-            comboBox_fontSizeShtrih = new ComboBox();
+            comboBox_fontSizeShtrih = new ComboBox { ItemsSource = System.Linq.Enumerable.Range(1, 40), ToolTip = "Размер шрифта подписи" };
             comboBox_fontSizeShtrih.SelectionChanged += new SelectionChangedEventHandler(comboBox_fontSizeShtrih_SelectionChanged);
             shtrihPanel.Children.Add(comboBox_fontSizeShtrih);
-            button_generateShtrih = new Button();
+            button_generateShtrih = new Button { Content = "Сгенерировать" };
             button_generateShtrih.Click += new RoutedEventHandler(button_generateShtrih_Click);
             shtrihPanel.Children.Add(button_generateShtrih);
-            button_printShtrih = new Button();
+            button_printShtrih = new Button { Content = "Печать" };
             button_printShtrih.Click += new RoutedEventHandler(button_printShtrih_Click);
             shtrihPanel.Children.Add(button_printShtrih);
             grid_tabPrinterShtrih.Children.Add(shtrihPanel);
             tabPanel.Children.Add(grid_tabPrinterShtrih);
 
             // Вкладка печати номеров
-            grid_tabNumeric = new Grid();
+            grid_tabNumeric = new Grid { Visibility = Visibility.Collapsed };
             StackPanel numericPanel = new StackPanel();
-            textBox_numberData = new TextBox();
+            textBox_numberData = new TextBox { ToolTip = "Номер для печати" };
             numericPanel.Children.Add(textBox_numberData);
-            checkBox_needUnderlineNumeration = new CheckBox();
+            checkBox_needUnderlineNumeration = new CheckBox { Content = "Подчёркивать номер" };
             numericPanel.Children.Add(checkBox_needUnderlineNumeration);
-            button_printOneNumeric = new Button();
+            button_printOneNumeric = new Button { Content = "Печать номера" };
             button_printOneNumeric.Click += new RoutedEventHandler(button_printOneNumeric_Click);
             numericPanel.Children.Add(button_printOneNumeric);
-            textBox_numberBegin = new TextBox();
+            textBox_numberBegin = new TextBox { ToolTip = "Первый номер последовательности" };
             textBox_numberBegin.PreviewKeyDown += new KeyEventHandler(textBox_WBMinimalValue_PreviewKeyDown);
             numericPanel.Children.Add(textBox_numberBegin);
-            textBox_numberEnd = new TextBox();
+            textBox_numberEnd = new TextBox { ToolTip = "Последний номер последовательности" };
             textBox_numberEnd.PreviewKeyDown += new KeyEventHandler(textBox_WBMinimalValue_PreviewKeyDown);
             numericPanel.Children.Add(textBox_numberEnd);
-            button_printManyNumeric = new Button();
+            button_printManyNumeric = new Button { Content = "Печать последовательности" };
             button_printManyNumeric.Click += new RoutedEventHandler(button_printManyNumeric_Click);
             numericPanel.Children.Add(button_printManyNumeric);
             grid_tabNumeric.Children.Add(numericPanel);
@@ -895,55 +897,55 @@ namespace Ixnetix
             root.Children.Add(grid_workPage);
 
             // Страница настроек
-            grid_settingsPage = new Grid();
+            grid_settingsPage = new Grid { Visibility = Visibility.Collapsed, Background = System.Windows.Media.Brushes.White };
             StackPanel settingsPanel = new StackPanel();
-            comboBox_printer = new ComboBox();
+            comboBox_printer = new ComboBox { ToolTip = "Принтер" };
             comboBox_printer.SelectionChanged += new SelectionChangedEventHandler(comboBox_printer_SelectionChanged);
             settingsPanel.Children.Add(comboBox_printer);
-            comboBox_size = new ComboBox();
+            comboBox_size = new ComboBox { ItemsSource = new[] { "58 x 40", "58 x 30", "40 x 30", "30 x 20", "43 x 25", "75 x 120" }, ToolTip = "Размер этикетки, мм" };
             comboBox_size.SelectionChanged += new SelectionChangedEventHandler(comboBox_size_SelectionChanged);
             settingsPanel.Children.Add(comboBox_size);
-            button_settingsClose = new Button();
+            button_settingsClose = new Button { Content = "Закрыть панель настроек" };
             button_settingsClose.Click += new RoutedEventHandler(button_settingsClose_Click);
             settingsPanel.Children.Add(button_settingsClose);
 
             stackPanel_switchStart = new StackPanel { Orientation = Orientation.Horizontal };
-            radioButton_F4 = new RadioButton();
+            radioButton_F4 = new RadioButton { Content = "F4" };
             radioButton_F4.Checked += new RoutedEventHandler(radioButton_F4_Checked);
             stackPanel_switchStart.Children.Add(radioButton_F4);
-            radioButton_F5 = new RadioButton();
+            radioButton_F5 = new RadioButton { Content = "F5" };
             radioButton_F5.Checked += new RoutedEventHandler(radioButton_F5_Checked);
             stackPanel_switchStart.Children.Add(radioButton_F5);
             settingsPanel.Children.Add(stackPanel_switchStart);
 
-            numericUpDownDouble_timeoutAuto = new DoubleNumericUpDown();
+            numericUpDownDouble_timeoutAuto = new DoubleNumericUpDown { ToolTip = "Интервал распознавания, секунд" };
             settingsPanel.Children.Add(numericUpDownDouble_timeoutAuto);
             listView_marketplace = new ListView();
             listView_marketplace.MouseLeftButtonUp += new MouseButtonEventHandler(listView_marketplace_MouseLeftButtonUp);
             settingsPanel.Children.Add(listView_marketplace);
-            button_testAutoFind = new Button();
+            button_testAutoFind = new Button { Content = "Тест распознавания" };
             button_testAutoFind.Click += new RoutedEventHandler(button_testAutoFind_Click_1);
             settingsPanel.Children.Add(button_testAutoFind);
-            button_calibrationWBDesktop = new Button();
+            button_calibrationWBDesktop = new Button { Content = "Калибровка", Visibility = Visibility.Collapsed };
             button_calibrationWBDesktop.Click += new RoutedEventHandler(button_calibrationWBDesktop_Click);
             settingsPanel.Children.Add(button_calibrationWBDesktop);
 
             stackPanel_switchRepeatPrint = new StackPanel { Orientation = Orientation.Horizontal };
-            radioButton_F6 = new RadioButton();
+            radioButton_F6 = new RadioButton { Content = "F6" };
             radioButton_F6.Checked += new RoutedEventHandler(radioButton_F6_Checked);
             stackPanel_switchRepeatPrint.Children.Add(radioButton_F6);
-            radioButton_F9 = new RadioButton();
+            radioButton_F9 = new RadioButton { Content = "F9" };
             radioButton_F9.Checked += new RoutedEventHandler(radioButton_F9_Checked);
             stackPanel_switchRepeatPrint.Children.Add(radioButton_F9);
             settingsPanel.Children.Add(stackPanel_switchRepeatPrint);
 
-            button_yandexTestLink = new Button();
+            button_yandexTestLink = new Button { Content = "Self-test" };
             button_yandexTestLink.Click += new RoutedEventHandler(button_yandexTestLink_Click);
             settingsPanel.Children.Add(button_yandexTestLink);
-            button_update = new Button();
+            button_update = new Button { Content = "Обновить программу" };
             button_update.Click += new RoutedEventHandler(button_update_Click);
             settingsPanel.Children.Add(button_update);
-            checkBox_remoteOcr = new CheckBox();
+            checkBox_remoteOcr = new CheckBox { Content = "Удалённое распознавание" };
             checkBox_remoteOcr.Checked += new RoutedEventHandler(checkBox_remoteOcr_Checked);
             checkBox_remoteOcr.Unchecked += new RoutedEventHandler(checkBox_remoteOcr_Unchecked);
             settingsPanel.Children.Add(checkBox_remoteOcr);
@@ -952,17 +954,17 @@ namespace Ixnetix
             root.Children.Add(grid_settingsPage);
 
             // Сообщение об отправке
-            grid_messageSend = new Grid();
-            grid_fadeMessageSend = new Grid();
+            grid_messageSend = new Grid { Visibility = Visibility.Collapsed };
+            grid_fadeMessageSend = new Grid { Background = System.Windows.Media.Brushes.Gray, Opacity = 0.7 };
             grid_messageSend.Children.Add(grid_fadeMessageSend);
-            StackPanel sendPanel = new StackPanel();
+            StackPanel sendPanel = new StackPanel { Background = System.Windows.Media.Brushes.White, VerticalAlignment = VerticalAlignment.Center };
             image_sendStatus = new System.Windows.Controls.Image();
             sendPanel.Children.Add(image_sendStatus);
             textBlock_sendStatus = new TextBlock();
             sendPanel.Children.Add(textBlock_sendStatus);
             textBlock_sendStatusDescription = new TextBlock();
             sendPanel.Children.Add(textBlock_sendStatusDescription);
-            button_MessageSendClose = new Button();
+            button_MessageSendClose = new Button { Content = "Закрыть" };
             button_MessageSendClose.Click += new RoutedEventHandler(button_MessageSendClose_Click);
             sendPanel.Children.Add(button_MessageSendClose);
             grid_messageSend.Children.Add(sendPanel);
@@ -970,25 +972,25 @@ namespace Ixnetix
             root.Children.Add(grid_messageSend);
 
             // Сообщение об ошибке
-            grid_messageError = new Grid();
-            grid_fadeMessage = new Grid();
+            grid_messageError = new Grid { Visibility = Visibility.Collapsed };
+            grid_fadeMessage = new Grid { Background = System.Windows.Media.Brushes.Gray, Opacity = 0.7 };
             grid_messageError.Children.Add(grid_fadeMessage);
-            StackPanel errorPanel = new StackPanel();
+            StackPanel errorPanel = new StackPanel { Background = System.Windows.Media.Brushes.White, VerticalAlignment = VerticalAlignment.Center };
             textBox_error = new TextBlock();
             errorPanel.Children.Add(textBox_error);
             textBox_errorDescript = new TextBlock();
             errorPanel.Children.Add(textBox_errorDescript);
-            label_linkCabinet = new Hyperlink();
+            label_linkCabinet = new Hyperlink(new Run("Личный кабинет"));
             label_linkCabinet.Click += new RoutedEventHandler(label_linkCabinet_Click);
             errorPanel.Children.Add(new TextBlock(label_linkCabinet));
-            button_MessageBoxClose = new Button();
+            button_MessageBoxClose = new Button { Content = "Закрыть" };
             button_MessageBoxClose.Click += new RoutedEventHandler(button_MessageBoxClose_Click);
             errorPanel.Children.Add(button_MessageBoxClose);
             grid_messageError.Children.Add(errorPanel);
             Grid.SetRowSpan(grid_messageError, 2);
             root.Children.Add(grid_messageError);
 
-            overlayControl = new OverlayTutorial.OverlayControl();
+            overlayControl = new OverlayTutorial.OverlayControl { Visibility = Visibility.Collapsed, IsHitTestVisible = false };
             Grid.SetRowSpan(overlayControl, 2);
             root.Children.Add(overlayControl);
 

@@ -89,6 +89,9 @@ namespace Ixnetix
         {
             point = new MainWindow();
             point.stopHook();
+            WindowLog windowLog = new WindowLog();
+            windowLog.Show();
+            point.windowLog = windowLog;
         }
 
         /// <summary>

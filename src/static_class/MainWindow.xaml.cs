@@ -353,8 +353,9 @@ namespace Ixnetix
                 Description = "",
                 needSkipStep = true,
             });
-            // Unlike the single-point path, this advances with nextStep instead of StartTutorial.
-            _tutorialService.nextStep();
+            // ClearStep has ended the run, so StartTutorial starts it again: afterLoginSoloPvzTutorial
+            // goes on only while a tutorial is in progress.
+            _tutorialService.StartTutorial();
         }
 
         private void toWorkPage()
@@ -714,6 +715,9 @@ namespace Ixnetix
 
         private void regenerateBarCodePreview()
         {
+            // readConfig задаёт размер, тип кода и смещения до FormLoaded, когда поле данных ещё пусто.
+            if (!FormLoaded)
+                return;
             // Index 0 is Code 128. At 14 or more characters the bars get thin enough on a small
             // label that scanners may fail to read them. The warning only advises; generation
             // still goes ahead.
