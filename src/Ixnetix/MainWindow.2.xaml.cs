@@ -159,11 +159,11 @@ namespace Ixnetix
                 {
                     // The loop always waits one interval first. When flagRun is off it waits a
                     // second interval, so a paused loop polls every two intervals. Interval is in
-                    // seconds and is truncated to whole seconds before multiplying.
-                    Thread.Sleep((int)interval * 1000);
+                    // seconds, so 0.6 waits 600 ms.
+                    Thread.Sleep((int)(interval * 1000));
                     if (flagRun == false)
                     {
-                        Thread.Sleep((int)interval * 1000);
+                        Thread.Sleep((int)(interval * 1000));
                         continue; }
                     try{
                         stopWatch.Restart();
