@@ -665,6 +665,7 @@ namespace Ixnetix
                 {
 
                     isRemoteOcr = bool.Parse(dataSafe["isRemoteOcr"]);
+                    checkBox_remoteOcr.IsChecked = isRemoteOcr;
                 }
                 catch
                 {
