@@ -845,7 +845,7 @@ namespace Ixnetix
             toggleSwitch_Vozvrat = new ToggleButton { Content = "Возврат (В-Т)" };
             toggleSwitch_Vozvrat.Click += new RoutedEventHandler(toggleSwitch_Vozvrat_Click);
             shtrihPanel.Children.Add(toggleSwitch_Vozvrat);
-            comboBox_typeShtrih = new ComboBox { ItemsSource = new[] { "Code 128", "QR" }, ToolTip = "Тип кода" };
+            comboBox_typeShtrih = new ComboBox { ItemsSource = new[] { "Code 128", "QR" }, SelectedIndex = 0, ToolTip = "Тип кода" };
             comboBox_typeShtrih.SelectionChanged += new SelectionChangedEventHandler(comboBox_typeShtrih_SelectionChanged);
             shtrihPanel.Children.Add(comboBox_typeShtrih);
             border_previewShtrih = new Border();
