@@ -294,9 +294,9 @@ namespace Ixnetix
 
                                     case MARKETPLACE_MODE.YANDEX:
                                     case MARKETPLACE_MODE.YANDEX_PARTNER:
-                                        // The substring starts at the dash and includes it. For
-                                        // example, "A-12" becomes "-12".
-                                        string yandex_num_str = txt.Substring(txt.IndexOf("-"));
+                                        // Сравнивается часть после дефиса ("A-12" -> "12"), без
+                                        // дефиса - весь текст.
+                                        string yandex_num_str = txt.Substring(txt.IndexOf("-") + 1);
 
                                         // Попытка преобразования строки в целое число
                                         int yandex_num = 0;
