@@ -390,14 +390,51 @@ namespace Ixnetix
             }
         }
 
+        /// <summary>
+        /// Same request shape and failure contract as ocrFromBitmapOzonRemote.
+        /// </summary>
         public string ocrFromBitmapWildberriesNPOSPlusRemote(ref System.Drawing.Bitmap bitmap, string color = "#8f46db", bool test = false)
         {
-            return "";
+            return ocrFromBitmapRemote("http://203.0.113.10:8080/api/ocr/wildberries_npos_plus", "ocrFromBitmapWildberriesNPOSPlus", bitmap);
         }
 
+        /// <summary>
+        /// Same request shape and failure contract as ocrFromBitmapOzonRemote.
+        /// </summary>
         public string ocrFromBitmapYMPartnerRemote(ref System.Drawing.Bitmap bitmap, string color = "#209a6c", bool test = false)
         {
-            return "";
+            return ocrFromBitmapRemote("http://203.0.113.10:8080/api/ocr/yandex_market_partner", "ocrFromBitmapYMPartner", bitmap);
+        }
+
+        // Снимок одной частью PNG (CreateMultipartFormData), ответ - текст UTF-8; при WebException - запись в журнал и "".
+        private string ocrFromBitmapRemote(string serverUrl, string logName, System.Drawing.Bitmap bitmap)
+        {
+            try
+            {
+                string boundary = "----WebKitFormBoundary7MA4YWxkTrZu0gW";
+
+                using (var client = new System.Net.WebClient())
+                {
+                    client.Headers.Add("Content-Type", $"multipart/form-data; boundary={boundary}");
+
+                    using (var stream = new System.IO.MemoryStream())
+                    {
+                        bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+                        byte[] requestData = CreateMultipartFormData(stream.ToArray(), boundary);
+                        byte[] response = client.UploadData(serverUrl, "POST", requestData);
+                        return System.Text.Encoding.UTF8.GetString(response);
+                    }
+                }
+            }
+            catch (WebException ex)
+            {
+                Log($"{logName} excepton AdditionalData {ex.Message}");
+                if (ex.InnerException != null)
+                {
+                    Log($"{logName} incomplete inner exception: {ex.InnerException.Message}");
+                }
+                return "";
+            }
         }
 
         /// <summary>
