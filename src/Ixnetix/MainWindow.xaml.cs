@@ -378,6 +378,8 @@ namespace Ixnetix
                 options.Margin = 0;
 
                 options.PureBarcode = true;
+                // QR-код кириллицы читается только в UTF-8 (по умолчанию ZXing берёт ISO-8859-1).
+                options.Hints[ZXing.EncodeHintType.CHARACTER_SET] = "UTF-8";
 
                 if (point.comboBox_typeShtrih.SelectedIndex == 0)
                 {
