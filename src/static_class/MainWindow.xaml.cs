@@ -715,8 +715,9 @@ namespace Ixnetix
 
         private void regenerateBarCodePreview()
         {
-            // readConfig задаёт размер, тип кода и смещения до FormLoaded, когда поле данных ещё пусто.
-            if (!FormLoaded)
+            // readConfig задаёт размер, тип кода и смещения до FormLoaded; пустое поле данных
+            // ZXing не кодирует (как и в textBox_shtrihData_TextChanged, его не трогаем).
+            if (!FormLoaded || textBox_shtrihData.Text.Length == 0)
                 return;
             // Index 0 is Code 128. At 14 or more characters the bars get thin enough on a small
             // label that scanners may fail to read them. The warning only advises; generation
