@@ -271,18 +271,21 @@ namespace Ixnetix
 					else // обработка иной ошибки от сервера в JSON
 					{
 						mw.Log("sendAnalizeDataToServer Json error " + responseStr);
-						mw.textBlock_sendStatus.Text = "Данные об ошибке отправлены";
+						mw.textBlock_sendStatus.Text = "Данные об ошибке отправить не удалось, будет открыта папка с архивом, который вы можете самостоятельно отправить в чат Склад-Плюс или на email указанные на сайте.";
+						mw.textBlock_sendStatusDescription.Text = "Неизвестная ошибка";
 						mw.image_sendStatus.Source = (DrawingImage)mw.Resources["notWork"];
+						// открываем папку с архивом (исключение обработает catch ниже)
+						System.Diagnostics.Process.Start("explorer.exe", Path.GetDirectoryName(zipFilePath));
 						DialogResult = true;
 						Close();
 						return;
 					}
 				}
 			}
-			catch (WebException wex)
+			catch (Exception wex) // WebException, ответ не в формате JSON или ошибка чтения архива
 			{
 				// Здесь можно получить HttpWebResponse и прочитать тело ответа
-				var response = wex.Response as HttpWebResponse;
+				var response = (wex as WebException)?.Response as HttpWebResponse;
 				if (response != null)
 				{
 					Console.WriteLine("HTTP Status Code: " + (int)response.StatusCode);
