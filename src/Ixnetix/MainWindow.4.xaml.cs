@@ -109,10 +109,10 @@ namespace Ixnetix
 
                     int _width = obj.x.length();
                     // Adds 4 px on each side when the padded width is no wider than the whole
-                    // screen. The clamp to the right edge applies only when padding is not added.
+                    // screen. The crop is then clamped to the right edge of the screen.
                     if (_width + (padding * 2) <= bitmap.Width)
                         _width += (padding * 2);
-                    else if (_x + _width > bitmap.Width)
+                    if (_x + _width > bitmap.Width)
                         _width = bitmap.Width - _x;
 
                     tempField = bitmap.Clone(
@@ -239,7 +239,7 @@ namespace Ixnetix
                     int _width = obj.x.length();
                     if (_width + (padding * 2) <= bitmap.Width)
                         _width += (padding * 2);
-                    else if (_x + _width > bitmap.Width)
+                    if (_x + _width > bitmap.Width)
                         _width = bitmap.Width - _x;
 
                     tempField = bitmap.Clone(
@@ -392,7 +392,7 @@ namespace Ixnetix
                 int _width = obj.x.length();
                 if (_width + (padding * 2) <= bitmap.Width)
                     _width += (padding * 2);
-                else if (_x + _width > bitmap.Width)
+                if (_x + _width > bitmap.Width)
                     _width = bitmap.Width - _x;
 
                 tempField = bitmap.Clone(
@@ -705,10 +705,9 @@ namespace Ixnetix
             {
                 beginObj++;
                 // Starts one column to the left of the symbol and widens it by one, so the left
-                // stroke is not clipped. If StartIndex is 0, the rectangle falls outside the
-                // bitmap.
+                // stroke is not clipped. A symbol at column 0 starts at column 0.
                 var tempField2 = tempField.Clone(
-                    new Rectangle(obj.x.StartIndex - 1,
+                    new Rectangle(Math.Max(obj.x.StartIndex - 1, 0),
                     obj.y.StartIndex,
                     obj.x.length() + 1,
                     obj.y.length()),
@@ -826,7 +825,7 @@ namespace Ixnetix
                 {
                     // Any clone failure abandons the whole code, not just this symbol.
                     tempSymbol = tempField.Clone(
-                        new Rectangle(obj.x.StartIndex - 1,
+                        new Rectangle(Math.Max(obj.x.StartIndex - 1, 0),
                         lastRangeBlackY[0].StartIndex,
                         obj.x.length() + 1,
                         lastRangeBlackY[0].length()),
@@ -859,7 +858,8 @@ namespace Ixnetix
 
                 string outTextSymbol = "";
                 outTextSymbol = ocrLast(tempSymbol);
-                tempSymbol.Dispose();
+                if (!test)
+                    tempSymbol.Dispose();
                 // A symbol that does not parse is logged and skipped, and reading continues with
                 // the next one.
                 LogIfDebugPrint($"Обработка символа {cntOuts}, распознано: {outTextSymbol}");
@@ -993,7 +993,7 @@ namespace Ixnetix
                     // Clone throws when the widened rectangle leaves the bitmap. The catch turns
                     // that into an empty result for the whole code.
                     tempSymbol = tempFieldClone.Clone(
-                        new Rectangle(obj.x.StartIndex - 1,
+                        new Rectangle(Math.Max(obj.x.StartIndex - 1, 0),
                         obj.y.StartIndex,
                         obj.x.length() + 1,
                         obj.y.length()),
@@ -1022,7 +1022,8 @@ namespace Ixnetix
 
                 string outTextSymbol = "";
                 outTextSymbol = ocrLast(tempSymbol);
-                tempSymbol.Dispose();
+                if (!test)
+                    tempSymbol.Dispose();
                 LogIfDebugPrint($"Обработка символа {cntOuts}, распознано: {outTextSymbol}");
                 try
                 {
