@@ -437,6 +437,8 @@ namespace Ixnetix
                 dataSafe["mode"] = 1.ToString();
                 dataSafe["Tutorial"] = false.ToString();
                 saveSafeDict();
+                if (!System.IO.File.Exists(customConfigPath))
+                    throw new IOException("файл настроек " + customConfigPath + " не записан");
                 readConfig();
                 Log("Restore config Complete");
             }
@@ -501,11 +503,13 @@ namespace Ixnetix
             Directory.CreateDirectory(basePath);
             customConfigPath = System.IO.Path.Combine(basePath, filenameConfig);
             // A missing config file is recreated with defaults; restoreConfig calls readConfig
-            // again, which now finds the file and goes on.
+            // again, which now finds the file and goes on. If the file could not be written,
+            // the defaults are read from memory here.
             if (!System.IO.File.Exists(customConfigPath))
             {
                 restoreConfig();
-                return;
+                if (System.IO.File.Exists(customConfigPath))
+                    return;
             }
 
             loadSafeDict();
@@ -899,7 +903,7 @@ namespace Ixnetix
             return false;
         }
 
-        private void StartDetachedProcess(string fileName, string arguments)
+        private bool StartDetachedProcess(string fileName, string arguments)
         {
             var startInfo = new ProcessStartInfo
             {
@@ -922,7 +926,9 @@ namespace Ixnetix
             catch (Exception ex)
             {
                 System.Windows.MessageBox.Show("Ошибка запуска апдейтера " + ex.Message);
+                return false;
             }
+            return true;
         }
 
         private async Task<string> DownloadFileAsString(string fileUrl)
@@ -966,12 +972,15 @@ namespace Ixnetix
             {
                 var currentLastForced = dataSafe["lastForced"];
                 // The new marker is saved before update() exits the process, so the same forced
-                // update runs only once.
+                // update runs only once; if the updater does not start, the old marker is restored.
                 if (lastForcedUpdate != currentLastForced)
                 {
                     dataSafe["lastForced"] = lastForcedUpdate;
                     saveSafeDict();
                     update();
+                    // сюда доходим, только если апдейтер не запустился: обновление повторится
+                    dataSafe["lastForced"] = currentLastForced;
+                    saveSafeDict();
                 }
             }
             else
@@ -981,6 +990,8 @@ namespace Ixnetix
                 dataSafe["lastForced"] = lastForcedUpdate;
                 saveSafeDict();
                 update();
+                dataSafe.Remove("lastForced");
+                saveSafeDict();
             }
             Log("Check forced update complete");
         }
@@ -1114,12 +1125,14 @@ namespace Ixnetix
             System.IO.File.Create(tempFilePath).Close();
             System.IO.File.WriteAllBytes(tempFilePath, Properties.Resources.Updater);
 
-            // The updater gets the current working directory quoted as its only argument, so paths
-            // with spaces survive; this assumes the working directory is the install folder.
-            StartDetachedProcess(tempFilePath, "\"" + Directory.GetCurrentDirectory() + "\"");
+            // The updater gets the program's install folder quoted as its only argument, so paths
+            // with spaces survive.
+            if (!StartDetachedProcess(tempFilePath, "\"" + System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\""))
+                return;
             Log("Update begin (run Updater)");
             // The process exits right after launching the updater so the updater can replace this
-            // program's files; nothing after update() in a caller runs.
+            // program's files; nothing after update() in a caller runs. If the updater did not
+            // start, the program keeps working without the update.
             Environment.Exit(0);
         }
 
