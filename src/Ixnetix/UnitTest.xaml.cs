@@ -128,7 +128,9 @@ namespace Ixnetix
                 GC.Collect();
                 // The OCR works on a new Bitmap copied from the loaded image; every file in the
                 // folder must be an image FromFile can read.
-                Bitmap bmp = new Bitmap(System.Drawing.Image.FromFile(files[i]));
+                Bitmap bmp;
+                using (System.Drawing.Image image = System.Drawing.Image.FromFile(files[i]))
+                    bmp = new Bitmap(image);
                 //запуск таймера
                 stopwatchOcr.Restart();
                 //парс имени файла
@@ -201,7 +203,9 @@ namespace Ixnetix
             {
 
                 GC.Collect();
-                Bitmap bmp = new Bitmap(System.Drawing.Image.FromFile(files[i]));
+                Bitmap bmp;
+                using (System.Drawing.Image image = System.Drawing.Image.FromFile(files[i]))
+                    bmp = new Bitmap(image);
                 //запуск таймера
                 stopwatchOcr.Restart();
                 //парс имени файла
@@ -255,7 +259,9 @@ namespace Ixnetix
             {
 
                 GC.Collect();
-                Bitmap bmp = new Bitmap(System.Drawing.Image.FromFile(files[i]));
+                Bitmap bmp;
+                using (System.Drawing.Image image = System.Drawing.Image.FromFile(files[i]))
+                    bmp = new Bitmap(image);
                 //запуск таймера
                 stopwatchOcr.Restart();
                 //парс имени файла
@@ -300,36 +306,36 @@ namespace Ixnetix
         Thread workerThreadTest;
         /// <summary>
         /// Each click starts another thread; workerThreadTest keeps only the latest, and earlier
-        /// runs go on.
+        /// runs go on. Runs on the shared point wait for the earlier one to finish.
         /// </summary>
         private void WB_Click(object sender, RoutedEventArgs e)
         {
-            workerThreadTest = new Thread(() => unifiedTest("WB", "WB", MARKETPLACE_MODE.WILDBERRIES_NPOS, true, point));
+            workerThreadTest = new Thread(() => { lock (point) unifiedTest("WB", "WB", MARKETPLACE_MODE.WILDBERRIES_NPOS, true, point); });
             workerThreadTest.Start();
         }
 
         private void WBNPOS_Click(object sender, RoutedEventArgs e)
         {
-            workerThreadTest = new Thread(() => unifiedTest("WBNPOS", "WBNPOS", MARKETPLACE_MODE.WILDBERRIES_NPOS, true, point));
+            workerThreadTest = new Thread(() => { lock (point) unifiedTest("WBNPOS", "WBNPOS", MARKETPLACE_MODE.WILDBERRIES_NPOS, true, point); });
             workerThreadTest.Start();
         }
 
 
         private void WBDesktop_Click(object sender, RoutedEventArgs e)
         {
-            workerThreadTest = new Thread(() => unifiedTest("WBDesktop", "WBDesktop", MARKETPLACE_MODE.WILDBERRIES_DESKTOP, true, point));
+            workerThreadTest = new Thread(() => { lock (point) unifiedTest("WBDesktop", "WBDesktop", MARKETPLACE_MODE.WILDBERRIES_DESKTOP, true, point); });
             workerThreadTest.Start();
         }
 
         private void OZ_Click(object sender, RoutedEventArgs e)
         {
-            workerThreadTest = new Thread(() => unifiedTest("OZON", "OZON", MARKETPLACE_MODE.OZON, true, point));
+            workerThreadTest = new Thread(() => { lock (point) unifiedTest("OZON", "OZON", MARKETPLACE_MODE.OZON, true, point); });
             workerThreadTest.Start();
         }
 
         private void YM_Click(object sender, RoutedEventArgs e)
         {
-            workerThreadTest = new Thread(() => unifiedTest("YM", "YM", MARKETPLACE_MODE.YANDEX, true, point));
+            workerThreadTest = new Thread(() => { lock (point) unifiedTest("YM", "YM", MARKETPLACE_MODE.YANDEX, true, point); });
             workerThreadTest.Start();
         }
 
