@@ -35,11 +35,11 @@ namespace Ixnetix
         }
         private void IncreaseValue(object sender, RoutedEventArgs e)
         {
-            // The check is made before adding, so Value can pass MaxValue by less than one Step,
-            // e.g. 9.9 + 0.2 = 10.1.
-            if (Value < MaxValue)
+            // Steps up only when the result stays at or below MaxValue: with Step 0.2, 9.8 goes
+            // to 10 but 9.9 stays. The sum is rounded so binary drift does not pile up.
+            if (Value <= MaxValue - Step)
             {
-                Value += Step;
+                Value = Math.Round(Value + Step, 10);
                 numericTextBox.Text = Value.ToString();
             }
         }
@@ -49,7 +49,7 @@ namespace Ixnetix
             // to 0.6 but 0.7 stays.
             if (Value >= MinValue + Step)
             {
-                Value -= Step;
+                Value = Math.Round(Value - Step, 10);
             }
             numericTextBox.Text = Value.ToString();
         }

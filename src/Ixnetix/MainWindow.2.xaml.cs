@@ -41,11 +41,13 @@ namespace Ixnetix
 
                 fontSize--; 
 
+                font.Dispose();
                 font = new Font("Arial", fontSize); 
 
                 textSize = graphics.MeasureString(text, font); 
 
             } 
+            font.Dispose();
             return fontSize; 
         }
 

@@ -1051,7 +1051,8 @@ namespace Ixnetix
                 byte* tp = p;
                 {
                     System.Drawing.Color baseColor = System.Drawing.ColorTranslator.FromHtml("#F9E7F5");
-                    byte[] baseColorArray = new byte[] { baseColor.R, baseColor.G, baseColor.B };
+                    // Pixel bytes of a locked Format24bppRgb bitmap go in B, G, R order.
+                    byte[] baseColorArray = new byte[] { baseColor.B, baseColor.G, baseColor.R };
                     for (int y = 0; y < height; ++y)
                     {
                         for (int x = 0; x < width; ++x)

@@ -29,7 +29,7 @@ namespace Ixnetix
         }
 
         /// <summary>
-        /// Keeps this box to whole numbers. It lets through numpad and top-row digits, Delete,
+        /// Keeps this box to whole numbers. It lets through numpad and top-row digits (without Shift), Delete,
         /// Backspace, the arrow keys and Ctrl+C. Every other key is swallowed, Tab and Enter
         /// included.
         /// </summary>
@@ -66,7 +66,7 @@ namespace Ixnetix
             // Дальнейшая обработка ввода
             if (num < (int)Key.NumPad0 || num > (int)Key.NumPad9) // Цифры на цифровой клавиатуре
             {
-                if (num < (int)Key.D0 || num > (int)Key.D9) // Цифры клавиатуры (основные)
+                if (num < (int)Key.D0 || num > (int)Key.D9 || e.KeyboardDevice.Modifiers.HasFlag(ModifierKeys.Shift)) // Цифры клавиатуры (основные), без Shift
                 {
                     if (num != (int)Key.Delete && num != (int)Key.Back) // Delete и Backspace
                     {

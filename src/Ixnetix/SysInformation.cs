@@ -26,18 +26,22 @@ namespace Ixnetix
 					sysInfo.AppendLine($"Screen Size: {resolution.Width}x{resolution.Height}");
 
 					// Название процессора
-					ManagementObjectSearcher searcher = new ManagementObjectSearcher("select Name from Win32_Processor");
-					foreach (ManagementObject obj in searcher.Get())
+					using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("select Name from Win32_Processor"))
+					using (ManagementObjectCollection processors = searcher.Get())
+					foreach (ManagementObject obj in processors)
 					{
 						sysInfo.AppendLine($"Processor Name: {obj["Name"]}");
+						obj.Dispose();
 					}
 
 					// Объем оперативной памяти
 					ulong memSize = 0;
-					ManagementObjectSearcher mem = new ManagementObjectSearcher("SELECT Capacity FROM Win32_PhysicalMemory");
-					foreach (ManagementObject obj in mem.Get())
+					using (ManagementObjectSearcher mem = new ManagementObjectSearcher("SELECT Capacity FROM Win32_PhysicalMemory"))
+					using (ManagementObjectCollection memoryModules = mem.Get())
+					foreach (ManagementObject obj in memoryModules)
 					{
 						memSize += (ulong)obj["Capacity"];
+						obj.Dispose();
 					}
 					sysInfo.AppendLine($"Total RAM: {memSize / (1024 * 1024)} MB");
 
@@ -66,6 +70,9 @@ namespace Ixnetix
 
 						if (productName != null && currentBuild != null)
 						{
+							// Windows 11 хранит в ProductName "Windows 10"; отличается номером сборки (с 22000)
+							if (productName.Contains("Windows 10") && int.TryParse(currentBuild, out int build) && build >= 22000)
+								productName = productName.Replace("Windows 10", "Windows 11");
 
 						// Если это Windows 10/11, то имя может содержать и номер сборки.
 						// Однако, чтобы упростить, возвращаем весь продукт-идентификатор.

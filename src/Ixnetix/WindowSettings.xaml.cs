@@ -23,6 +23,7 @@ namespace Ixnetix
             this.Left = point.Left+point.Width;
             this.Top = point.Top + point.Height/2 ;
             point.LocationChanged += Point_LocationChanged;
+            Closed += (sender, e) => point.LocationChanged -= Point_LocationChanged;
         }
 
         private void Point_LocationChanged(object sender, EventArgs e)
@@ -57,7 +58,7 @@ namespace Ixnetix
         {
             if (!this.IsLoaded) return;
             // The ranges below are Key enum values compared as integers; keys outside them are
-            // swallowed.
+            // swallowed, and so are top-row digits with Shift.
             int test = (int)e.Key;
             if ((e.KeyboardDevice.IsKeyDown(Key.LeftCtrl) ||
                  e.KeyboardDevice.IsKeyDown(Key.RightCtrl)))
@@ -78,7 +79,7 @@ namespace Ixnetix
                     return;
                 }
             }
-            if (!((test >= 74 && test <= 83) || (test >= 34 && test <= 43) || (test == 32) || (test == 2) || (test >= 23 && test <= 26)))
+            if (!((test >= 74 && test <= 83) || (test >= 34 && test <= 43 && !e.KeyboardDevice.Modifiers.HasFlag(ModifierKeys.Shift)) || (test == 32) || (test == 2) || (test >= 23 && test <= 26)))
             {
                 // Ctrl+C still passes through so the value can be copied.
                 if ((e.KeyboardDevice.IsKeyDown(Key.LeftCtrl) ||
