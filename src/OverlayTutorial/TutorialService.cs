@@ -93,6 +93,8 @@ namespace OverlayTutorial
                 if (!inProcessTutorial)
                 {
                     inProcessTutorial = true;
+                    // A new run starts at the first step, also after a completed one.
+                    _currentStepIndex = -1;
 
                     nextStep();
                 }
@@ -139,7 +141,7 @@ namespace OverlayTutorial
             }
             _overlayControl.reset();
 
-            _overlayControl.PositionOverlay(_steps[_currentStepIndex].TargetElement, _steps[_currentStepIndex].Description, _steps[_currentStepIndex].needNextButton, _steps[_currentStepIndex].needPrevButton);
+            _overlayControl.PositionOverlay(_steps[_currentStepIndex].TargetElement, _steps[_currentStepIndex].Description, _steps[_currentStepIndex].needNextButton, _steps[_currentStepIndex].needPrevButton, _steps[_currentStepIndex].needSkipStep);
         }
     }
 }
