@@ -545,11 +545,13 @@ namespace Ixnetix
                 if (tempField.Width < defSizeFieldMin)
                 {
                     LogIfDebugPrint($"ocrFromBitmapWildberriesDesktop minimal field requred. WidthScreen {bitmap.Width}, Minimal {defSizeFieldMin}, Current {tempField.Width}");
+                    tempField.Dispose();
                     return "";
                 }
                 if (tempField.Width > defSizeFieldMax)
                 {
                     LogIfDebugPrint($"ocrFromBitmapWildberriesDesktop maximum field overhead. WidthScreen {bitmap.Width}, Minimal {defSizeFieldMax}, Current {tempField.Width}");
+                    tempField.Dispose();
                     return "";
                 }
             }
@@ -560,6 +562,7 @@ namespace Ixnetix
                 if (Math.Abs(tempField.Width - WBDesktopCorrection) > 3)
                 {
                     LogIfDebugPrint($"ocrFromBitmapWildberriesDesktop field width not equal correction. WidthScreen {bitmap.Width}, Correction {WBDesktopCorrection}, Current {tempField.Width}");
+                    tempField.Dispose();
                     return "";
                 }
             }
@@ -579,6 +582,7 @@ namespace Ixnetix
             if (rangeTresh.Count == 0)
             {
                 LogIfDebugPrint($"ocrFromBitmapWildberriesDesktop range field null");
+                tempField.Dispose();
                 return "";
             }
 
@@ -629,6 +633,7 @@ namespace Ixnetix
                 mul *= 10;
             }
 
+            tempField.Dispose();
             Log($"ocrFromBitmapWildberriesDesktop text: " + outInt.ToString());
             return outInt.ToString();
         }
@@ -665,6 +670,8 @@ namespace Ixnetix
             // Drops the top 15 % of the field, e.g. 30 rows of a 200-row field. Convert.ToInt32
             // rounds rather than truncates.
             heightField = Convert.ToInt32(heightField * 0.15);
+            // исходное поле освобождается после обрезки
+            using (Bitmap fullField = tempField)
             tempField = tempField.Clone(
                 new Rectangle(0,
                 heightField,
@@ -834,6 +841,7 @@ namespace Ixnetix
                 catch (Exception ex)
                 {
                     LogIfDebugPrint("tempSymbol clone exception: " + ex.Message);
+                    tempField.Dispose();
                     return "";
                 }
 
@@ -850,6 +858,7 @@ namespace Ixnetix
                 {
                     LogIfDebugPrint("getBitmapWhiteField exception: " + ex.Message);
                     tempSymbol?.Dispose();
+                    tempField.Dispose();
                     return "";
                 }
 
@@ -1002,6 +1011,7 @@ namespace Ixnetix
                 catch (Exception ex)
                 {
                     LogIfDebugPrint("tempSymbol clone exception: " + ex.Message);
+                    tempFieldClone.Dispose();
                     return "";
                 }
 
@@ -1014,6 +1024,7 @@ namespace Ixnetix
                 {
                     LogIfDebugPrint("getBitmapWhiteField exception: " + ex.Message);
                     tempSymbol?.Dispose();
+                    tempFieldClone.Dispose();
                     return "";
                 }
 

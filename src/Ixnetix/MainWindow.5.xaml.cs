@@ -44,7 +44,7 @@ namespace Ixnetix
                 ShowNotification("Уведомление \"Моя ячейка\"", "Установка частоты поиска - дольше уже вечность.", NotificationType.Information);
             }
             else
-            if (interval == 0.6)
+            if (interval < 0.8)
             {
                 ShowNotification("Уведомление \"Моя ячейка\"", "Установка частоты поиска - не рекомендуется значение меньше 0.8, возможно зависание программы на слабых компьютерах.", NotificationType.Information);
             }

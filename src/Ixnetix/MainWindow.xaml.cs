@@ -52,9 +52,9 @@ namespace Ixnetix
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                Log("TimerHookCommand_Tick exception: " + ex.Message);
             }
 
         }
@@ -253,7 +253,9 @@ namespace Ixnetix
             };
 
             // Вычисляем размеры текста
-            SizeF textSize = Graphics.FromImage(existingImage).MeasureString(text, font);
+            SizeF textSize;
+            using (Graphics measureGraphics = Graphics.FromImage(existingImage))
+                textSize = measureGraphics.MeasureString(text, font);
 
             // The image is widened by the text height as well as heightened, so the barcode below
             // is centred with half that amount on each side.
@@ -266,8 +268,8 @@ namespace Ixnetix
             using (Graphics graphics = Graphics.FromImage(newImage))
             {
                 // Заливаем фон нового изображения белым цветом
-                Brush backgroundBrush = new SolidBrush(System.Drawing.Color.White);
-                graphics.FillRectangle(backgroundBrush, 0, 0, newImage.Width, newImage.Height);
+                using (Brush backgroundBrush = new SolidBrush(System.Drawing.Color.White))
+                    graphics.FillRectangle(backgroundBrush, 0, 0, newImage.Width, newImage.Height);
 
                 // Вычисляем координаты для расположения существующего изображения по центру
                 int xPosition = newImage.Width / 2 - existingImage.Width / 2;
@@ -279,6 +281,9 @@ namespace Ixnetix
                 // Рисуем текст на новом изображении с выравниванием по центру
                 graphics.DrawString(text, font, brush, new RectangleF(0, 0, newImage.Width, (int)textSize.Height), stringFormat);
             }
+            font.Dispose();
+            brush.Dispose();
+            stringFormat.Dispose();
 
             return newImage;
         }
@@ -295,7 +300,9 @@ namespace Ixnetix
             };
 
             // Вычисляем размеры текста
-            SizeF textSize = Graphics.FromImage(existingImage).MeasureString(text, font);
+            SizeF textSize;
+            using (Graphics measureGraphics = Graphics.FromImage(existingImage))
+                textSize = measureGraphics.MeasureString(text, font);
 
             int newWidth = existingImage.Width;
             if ((int)textSize.Width > newWidth)
@@ -316,8 +323,8 @@ namespace Ixnetix
             using (Graphics graphics = Graphics.FromImage(newImage))
             {
                 // Заливаем фон нового изображения белым цветом
-                Brush backgroundBrush = new SolidBrush(System.Drawing.Color.White);
-                graphics.FillRectangle(backgroundBrush, 0, 0, newImage.Width, newImage.Height);
+                using (Brush backgroundBrush = new SolidBrush(System.Drawing.Color.White))
+                    graphics.FillRectangle(backgroundBrush, 0, 0, newImage.Width, newImage.Height);
 
                 int resultX;
                 int resultY;
@@ -360,6 +367,9 @@ namespace Ixnetix
                 // Рисуем текст на новом изображении с выравниванием по центру
                 graphics.DrawString(text, font, brush, new RectangleF(0, newHeight - textSize.Height, newImage.Width, (int)textSize.Height), stringFormat);
             }
+            font.Dispose();
+            brush.Dispose();
+            stringFormat.Dispose();
 
             return newImage;
         }
@@ -393,13 +403,15 @@ namespace Ixnetix
 
                 var bitmap = writer.Write(data);
                 // Text is added below first and the "В-Т" mark above afterwards, so for returns
-                // the mark sits on top of the caption and barcode.
-                bitmap = addTextToBottom(bitmap, data, point.fontSize);
+                // the mark sits on top of the caption and barcode. Each replaced bitmap is disposed.
+                using (Bitmap barcode = bitmap)
+                    bitmap = addTextToBottom(barcode, data, point.fontSize);
 
 
                 if (toggleSwitch_Vozvrat.IsChecked.Value)
                 {
-                    bitmap = addTextToTop(bitmap, "В-Т", point.fontSize);
+                    using (Bitmap withCaption = bitmap)
+                        bitmap = addTextToTop(withCaption, "В-Т", point.fontSize);
                 }
                 return (bitmap);
             }
@@ -520,8 +532,7 @@ namespace Ixnetix
             }
             if (dataSafe.ContainsKey("Size"))
             {
-                // If no item matches the saved size, index ends equal to Items.Count, which is out
-                // of range for SelectedIndex.
+                // If no item matches the saved size, the first size is selected.
                 int index = 0;
                 foreach (var item in comboBox_size.Items)
                 {
@@ -531,6 +542,8 @@ namespace Ixnetix
                     }
                     index++;
                 }
+                if (index == comboBox_size.Items.Count)
+                    index = 0;
                 size = dataSafe["Size"];
                 comboBox_size.SelectedIndex = index;
             }
@@ -1107,16 +1120,19 @@ namespace Ixnetix
         private void update()
         {
             Log("Update");
-            // This first temp file is created by GetTempFileName and then replaced in the loop
-            // below without being deleted, so one empty .tmp file is left behind per update.
+            // Every .tmp file that GetTempFileName creates is deleted right away; only its name is
+            // used.
             string tempFilePath = System.IO.Path.GetTempFileName();
+            System.IO.File.Delete(tempFilePath);
 
             do
             {
                 // ChangeExtension turns the fresh .tmp name into an .exe name; the loop repeats
                 // until no file with that .exe name exists, because only the .tmp file was created
                 // by GetTempFileName.
-                tempFilePath = System.IO.Path.ChangeExtension(System.IO.Path.GetTempFileName(), ".exe");
+                tempFilePath = System.IO.Path.GetTempFileName();
+                System.IO.File.Delete(tempFilePath);
+                tempFilePath = System.IO.Path.ChangeExtension(tempFilePath, ".exe");
             }
             while (System.IO.File.Exists(tempFilePath));
 
