@@ -21,7 +21,7 @@ namespace Ixnetix
         public double Step
         {
             get { return _step; }
-            set { _step = (double)value; }
+            set { _step = value; }
         }
         public DoubleNumericUpDown()
         {

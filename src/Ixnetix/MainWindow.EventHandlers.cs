@@ -38,7 +38,7 @@ namespace Ixnetix
         //---------------------------------- Обработка событий ---------------------------------------------------
         private void NumericUpDownDouble_timeoutAuto_ValueChanged(object sender, EventArgs e)
         {
-            interval = Math.Round(Convert.ToDouble(numericUpDownDouble_timeoutAuto.Value), 1);
+            interval = Math.Round(numericUpDownDouble_timeoutAuto.Value, 1);
             if (interval > 2)
             {
                 ShowNotification("Уведомление \"Моя ячейка\"", "Установка частоты поиска - дольше уже вечность.", NotificationType.Information);

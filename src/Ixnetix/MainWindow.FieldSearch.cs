@@ -1013,7 +1013,7 @@ namespace Ixnetix
             int gDiff = color2[1] - color1[1];
             int bDiff = color2[2] - color1[2];
 
-            return (double)System.Math.Sqrt(rDiff * rDiff + gDiff * gDiff + bDiff * bDiff);
+            return System.Math.Sqrt(rDiff * rDiff + gDiff * gDiff + bDiff * bDiff);
         }
 
         /// <summary>

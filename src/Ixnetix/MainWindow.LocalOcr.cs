@@ -1092,14 +1092,14 @@ namespace Ixnetix
         /// </summary>
         private void NumericCorrectGorisontal_auto_ValueChanged(object sender, EventArgs e)
         {
-            this.leftMarginCode = Convert.ToInt32(numericCorrectGorisontal_auto.Value);
+            this.leftMarginCode = numericCorrectGorisontal_auto.Value;
             this.previewImage(this.textTicketLast);
             this.saveSettings("leftMarginCode", this.leftMarginCode.ToString());
         }
 
         private void NumericCorrectVertical_auto_ValueChanged(object sender, EventArgs e)
         {
-            this.topMarginCode = Convert.ToInt32(numericCorrectVertical_auto.Value);
+            this.topMarginCode = numericCorrectVertical_auto.Value;
             this.previewImage(this.textTicketLast);
             this.saveSettings("topMarginCode", this.topMarginCode.ToString());
         }
@@ -1109,14 +1109,14 @@ namespace Ixnetix
         /// </summary>
         private void NumericCorrectGorisontal_shtrih_ValueChanged(object sender, EventArgs e)
         {
-            this.leftMarginBarCode = Convert.ToInt32(numericCorrectGorisontal_shtrih.Value);
+            this.leftMarginBarCode = numericCorrectGorisontal_shtrih.Value;
             this.regenerateBarCodePreview();
             saveSettings("leftMarginBarCode", this.leftMarginBarCode.ToString());
         }
 
         private void NumericCorrectVertical_shtrih_ValueChanged(object sender, EventArgs e)
         {
-            this.topMarginBarCode = Convert.ToInt32(numericCorrectVertical_shtrih.Value);
+            this.topMarginBarCode = numericCorrectVertical_shtrih.Value;
             this.regenerateBarCodePreview();
             saveSettings("topMarginBarCode", this.topMarginBarCode.ToString());
         }

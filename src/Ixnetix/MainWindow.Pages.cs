@@ -791,13 +791,13 @@ namespace Ixnetix
                 {
                     // ширина является ограничивающим фактором
                     outputWidth = maxWidth;
-                    outputHeight = (int)((int)maxWidth / relation);
+                    outputHeight = (int)(maxWidth / relation);
                 } 
                 else if (point.comboBox_typeShtrih.SelectedIndex == 1) // для QR кода сторона должна составлять квадрат самолучшим видом
                 {
                     // высота является ограничивающим фактором
                     outputWidth = (int)(maxHeight * relation);
-                    outputHeight = (int)(maxHeight);
+                    outputHeight = maxHeight;
                 }
                 else
                 {
@@ -889,7 +889,7 @@ namespace Ixnetix
         private void button_printOneNumeric_Click(object sender, RoutedEventArgs e)
         {
             underline = false;
-            print(textBox_numberData.Text.ToString(), false, true, checkBox_needUnderlineNumeration.IsChecked == true);
+            print(textBox_numberData.Text, false, true, checkBox_needUnderlineNumeration.IsChecked == true);
             underline = true;
         }
 

@@ -41,7 +41,7 @@ namespace Ixnetix
                     // loop and leaves the rest queued for the next tick.
                     if (queueCommandHook.Count == 0)
                         break;
-                    enum_hook = (ENUM_COMMAND)queueCommandHook.Dequeue();
+                    enum_hook = queueCommandHook.Dequeue();
                     switch (enum_hook)
                     {
                         case ENUM_COMMAND.OnOff:
@@ -79,7 +79,7 @@ namespace Ixnetix
         private void NumericCorrectMarginLeftRight_shtrih_ValueChanged(object sender, EventArgs e)
         {
 
-            leftRightOtstupBarCode = Convert.ToInt32(numericCorrectMarginLeftRight_shtrih.Value);
+            leftRightOtstupBarCode = numericCorrectMarginLeftRight_shtrih.Value;
             regenerateBarCodePreview();
             saveSettings("leftRightOtstupBarCode", leftRightOtstupBarCode.ToString());
         }
