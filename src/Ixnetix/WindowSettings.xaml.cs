@@ -59,7 +59,7 @@ namespace Ixnetix
             if (!this.IsLoaded) return;
             // The ranges below are Key enum values compared as integers; keys outside them are
             // swallowed, and so are top-row digits with Shift.
-            int test = (int)e.Key;
+            int key = (int)e.Key;
             if ((e.KeyboardDevice.IsKeyDown(Key.LeftCtrl) ||
                  e.KeyboardDevice.IsKeyDown(Key.RightCtrl)))
             {
@@ -79,7 +79,7 @@ namespace Ixnetix
                     return;
                 }
             }
-            if (!((test >= 74 && test <= 83) || (test >= 34 && test <= 43 && !e.KeyboardDevice.Modifiers.HasFlag(ModifierKeys.Shift)) || (test == 32) || (test == 2) || (test >= 23 && test <= 26)))
+            if (!((key >= (int)Key.NumPad0 && key <= (int)Key.NumPad9) || (key >= (int)Key.D0 && key <= (int)Key.D9 && !e.KeyboardDevice.Modifiers.HasFlag(ModifierKeys.Shift)) || (key == (int)Key.Delete) || (key == (int)Key.Back) || (key >= (int)Key.Left && key <= (int)Key.Down)))
             {
                 // Ctrl+C still passes through so the value can be copied.
                 if ((e.KeyboardDevice.IsKeyDown(Key.LeftCtrl) ||
