@@ -374,16 +374,12 @@ namespace Ixnetix
 
             int yBegin = bitmap.Height; int yEnd = 0;
             int xBegin = bitmap.Width; int xEnd = 0;
-            // Despite the name, rowSums is indexed by column, with one counter per x.
-            int[] rowSums = new int[bitmap.Width];
-            int[] columnSums = new int[bitmap.Height];
+            int[] columnSums = new int[bitmap.Width];
             try
             {
             unsafe
             {
                 IntPtr ptr = bitmapData.Scan0;
-                int bytes = bitmapData.Stride;
-                List<Range> lines = new List<Range>();
                 byte* p = (byte*)ptr.ToPointer();
                 byte* pp = (byte*)ptr.ToPointer();
                 System.Drawing.Color c = color;
@@ -394,21 +390,18 @@ namespace Ixnetix
                 {
                     for (int x = 0; x < width; x++)
                     {
-                        byte r = *(p++);
-                        byte g = *(p++);
                         byte b = *(p++);
+                        byte g = *(p++);
+                        byte r = *(p++);
 
-                        // Pixels are stored in memory as blue, green, red, so the byte read into r
-                        // is really blue and is compared with cb, and the byte read into b is
-                        // really red and is compared with cr. Keep this crossed pairing if the
-                        // variables are renamed.
+                        // Pixels are stored in memory as blue, green, red.
                         if (
-                            (Math.Abs(b - cr) < fixedBetweenValue) &&
-                            (Math.Abs(cb - r) < fixedBetweenValue) &&
+                            (Math.Abs(r - cr) < fixedBetweenValue) &&
+                            (Math.Abs(cb - b) < fixedBetweenValue) &&
                             (Math.Abs(cg - g) < fixedBetweenValue)
                             )
                         {
-                            rowSums[x]++;
+                            columnSums[x]++;
                             if (x > xEnd)
                             {
                                 xEnd = x;
@@ -441,16 +434,15 @@ namespace Ixnetix
 
             double threshold = 7; // порог для классификации столбцов, как часть линии
 
-            List<Range> rowRanges = new List<Range>();
             List<Range> columnRanges = new List<Range>();
             int startIndex = -1; int endIndex = -1;
 
             //цикл который перебирает столбцы в определенной строке и проверяет суммы столбцов на превышение порога
-            //Заново запись в rowRanges
+            //Заново запись в columnRanges
 
-            for (int i = 0; i < rowSums.Length; i++)
+            for (int i = 0; i < columnSums.Length; i++)
             {
-                if (rowSums[i] >= threshold)
+                if (columnSums[i] >= threshold)
                 {
                     if (startIndex == -1)
                     {
@@ -460,7 +452,7 @@ namespace Ixnetix
                 } 
                 else if (startIndex != -1)
                 {
-                    rowRanges.Add(new Range(startIndex, endIndex));
+                    columnRanges.Add(new Range(startIndex, endIndex));
                     startIndex = -1; endIndex = -1;
                 }
             }
@@ -469,10 +461,10 @@ namespace Ixnetix
             // so it is added here.
             if (startIndex != -1)
             {
-                rowRanges.Add(new Range(startIndex, endIndex));
+                columnRanges.Add(new Range(startIndex, endIndex));
             }
 
-            if(rowRanges.Count == 0)
+            if(columnRanges.Count == 0)
             {
                 return new List<RangeStruct>();
             }
@@ -482,12 +474,12 @@ namespace Ixnetix
             if (needOnly == true)
             {
                 return new List<RangeStruct>(){
-                        new RangeStruct(rowRanges[0],verticalRang)
+                        new RangeStruct(columnRanges[0],verticalRang)
                     };                
             } else
             {
                 List<RangeStruct> rangeLast = new List<RangeStruct>();
-                foreach (Range range in rowRanges)
+                foreach (Range range in columnRanges)
                 {
                     rangeLast.Add(new RangeStruct(range, verticalRang));
                 }
@@ -516,7 +508,6 @@ namespace Ixnetix
             unsafe
             {
                 IntPtr ptr = bitmapData.Scan0;
-                int bytes = bitmapData.Stride;
                 // Moves the pointer down to row beginY by whole strides, so that row padding is
                 // skipped.
                 for (int y = 0; y < beginY; y++)
@@ -533,15 +524,15 @@ namespace Ixnetix
                 for (int x = 0; x < beginX; x++)
                 {
                     byte b = *(p++);
-                    byte r = *(p++);
+                    byte g = *(p++);
 
-                    // The first byte of each pixel is blue and the second is green, so b is
-                    // compared with cb and r with cg. The third byte is red and is read inline
-                    // against cr. The order of the three reads matters.
+                    // The first byte of each pixel is blue and the second is green. The third
+                    // byte is red and is read inline against cr. The order of the three reads
+                    // matters.
                     if (
                         (Math.Abs(*(p++) - cr) < fixedBetweenValue) &&
                         (Math.Abs(cb - b) < fixedBetweenValue) &&
-                        (Math.Abs(cg - r) < fixedBetweenValue)
+                        (Math.Abs(cg - g) < fixedBetweenValue)
                         )
                     {
                         indexColor.Add(x);
@@ -579,7 +570,6 @@ namespace Ixnetix
                 unsafe
                 {
                     IntPtr ptr = bitmapData.Scan0;
-                    int bytes = bitmapData.Stride;
 
                     int minXIndex = (int)(width * minXCoeff);
                     int maxXIndex = (int)(width * maxXCoeff);
@@ -598,21 +588,20 @@ namespace Ixnetix
                     {
                         for (int x = 0; x < width; x++)
                         {
-                            byte r = *(p++);
-                            byte g = *(p++);
                             byte b = *(p++);
+                            byte g = *(p++);
+                            byte r = *(p++);
 
-                            // The names are crossed to match the blue, green, red memory order: b
-                            // holds red and r holds blue. The first hit, scanning rows top-down
-                            // and columns left to right, ends the search.
+                            // The first hit, scanning rows top-down and columns left to right,
+                            // ends the search.
                             if (
                                 //Если строка в зоне захвата
                                 (y > upperSystemIndentCaption) &&
                                 //Если стролбец на доступной ширине
                                 ((x >= minXIndex) && (x <= maxXIndex)) &&
                                 ///Если цвет совпадает
-                                (Math.Abs(b - cr) < fixedBetweenValue) &&
-                                (Math.Abs(cb - r) < fixedBetweenValue) &&
+                                (Math.Abs(r - cr) < fixedBetweenValue) &&
+                                (Math.Abs(cb - b) < fixedBetweenValue) &&
                                 (Math.Abs(cg - g) < fixedBetweenValue)
                                 )
                             {
@@ -655,13 +644,11 @@ namespace Ixnetix
                 var width = bitmap.Width; var height = bitmap.Height;
                 System.Drawing.Imaging.BitmapData bitmapData = bitmap.LockBits(new Rectangle(0, 0, bitmap.Width, bitmap.Height),
                                                              System.Drawing.Imaging.ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
-                var upperSystemIndentCaption = System.Windows.Forms.SystemInformation.CaptionHeight + 20;
 
-                int[] columnSums = new int[bitmap.Height];
+                int[] rowSums = new int[bitmap.Height];
                 unsafe
                 {
                     IntPtr ptr = bitmapData.Scan0;
-                    int bytes = bitmapData.Stride;
 
                     int minX = (int)(width * minXPercent);
                     int maxX = (int)(width * maxXPercent);
@@ -682,20 +669,19 @@ namespace Ixnetix
                     {
                         for (int x = 0; x < width; x++)
                         {
-                            byte r = *(p++);
-                            byte g = *(p++);
                             byte b = *(p++);
+                            byte g = *(p++);
+                            byte r = *(p++);
 
-                            // The names are crossed to match the blue, green, red memory order.
                             // The bounds are inclusive at both ends, so a maxYPercent of 1 lets y
                             // reach the last row.
                             if (!(y < minY || y > maxY || x < minX || x > maxX) &&
-                                (Math.Abs(b - cr) < fixedBetweenValue) &&
-                                (Math.Abs(cb - r) < fixedBetweenValue) &&
+                                (Math.Abs(r - cr) < fixedBetweenValue) &&
+                                (Math.Abs(cb - b) < fixedBetweenValue) &&
                                 (Math.Abs(cg - g) < fixedBetweenValue)
                                 )
                             {
-                                columnSums[y]++;
+                                rowSums[y]++;
                             }
                         }
                         pp += bitmapData.Stride;
@@ -704,14 +690,13 @@ namespace Ixnetix
                 }
                 bitmap.UnlockBits(bitmapData);
                 List<Range> rowRanges = new List<Range>();
-                List<Range> columnRanges = new List<Range>();
                 int startIndex = -1; int endIndex = -1;
 
                 // Consecutive rows at or above the threshold form one range; the first row below
                 // it closes the range.
-                for (int i = 0; i < columnSums.Length; i++)
+                for (int i = 0; i < rowSums.Length; i++)
                 {
-                    if (columnSums[i] >= threshold)
+                    if (rowSums[i] >= threshold)
                     {
                         if (startIndex == -1)
                         {
@@ -762,12 +747,10 @@ namespace Ixnetix
                 var width = bitmap.Width; var height = bitmap.Height;
                 System.Drawing.Imaging.BitmapData bitmapData = bitmap.LockBits(new Rectangle(0, 0, bitmap.Width, bitmap.Height),
                                                              System.Drawing.Imaging.ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
-                var upperSystemIndentCaption = System.Windows.Forms.SystemInformation.CaptionHeight + 20;
-                int[] columnSums = new int[bitmap.Height];
+                int[] rowSums = new int[bitmap.Height];
                 unsafe
                 {
                     IntPtr ptr = bitmapData.Scan0;
-                    int bytes = bitmapData.Stride;
 
                     int minXIndex = (int)(width * 0.9);
 
@@ -785,21 +768,21 @@ namespace Ixnetix
                     {
                         for (int x = 0; x < width; x++)
                         {
-                            byte r = *(p++);
-                            byte g = *(p++);
                             byte b = *(p++);
+                            byte g = *(p++);
+                            byte r = *(p++);
 
                             // Only pixels at or below row minY, and at or left of 90% of the
                             // width, are counted. Both limits are inclusive.
                             if (
                                 (y >= minY) &&
                                 (x <= minXIndex) &&
-                                (Math.Abs(b - cr) < fixedBetweenValue) &&
-                                (Math.Abs(cb - r) < fixedBetweenValue) &&
+                                (Math.Abs(r - cr) < fixedBetweenValue) &&
+                                (Math.Abs(cb - b) < fixedBetweenValue) &&
                                 (Math.Abs(cg - g) < fixedBetweenValue)
                                 )
                             {
-                                columnSums[y]++;
+                                rowSums[y]++;
                             }
                         }
                         pp += bitmapData.Stride;
@@ -808,12 +791,11 @@ namespace Ixnetix
                 }
                 bitmap.UnlockBits(bitmapData);
                 List<Range> rowRanges = new List<Range>();
-                List<Range> columnRanges = new List<Range>();
                 int startIndex = -1; int endIndex = -1;
 
-                for (int i = 0; i < columnSums.Length; i++)
+                for (int i = 0; i < rowSums.Length; i++)
                 {
-                    if (columnSums[i] >= threshold)
+                    if (rowSums[i] >= threshold)
                     {
                         if (startIndex == -1)
                         {
@@ -862,12 +844,10 @@ namespace Ixnetix
                 var width = bitmap.Width; var height = bitmap.Height;
                 System.Drawing.Imaging.BitmapData bitmapData = bitmap.LockBits(new Rectangle(0, 0, bitmap.Width, bitmap.Height),
                                                              System.Drawing.Imaging.ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
-                var upperSystemIndentCaption = System.Windows.Forms.SystemInformation.CaptionHeight + 20;
-                int[] columnSums = new int[bitmap.Height];
+                int[] rowSums = new int[bitmap.Height];
                 unsafe
                 {
                     IntPtr ptr = bitmapData.Scan0;
-                    int bytes = bitmapData.Stride;
 
 
                     byte* p = (byte*)ptr.ToPointer();
@@ -882,20 +862,20 @@ namespace Ixnetix
                     {
                         for (int x = 0; x < width; x++)
                         {
-                            byte r = *(p++);
-                            byte g = *(p++);
                             byte b = *(p++);
+                            byte g = *(p++);
+                            byte r = *(p++);
 
                             // This is the inverse of the usual match: a pixel counts when any
                             // channel differs from the colour by fixedBetweenValue or more. Each
                             // row therefore sums the pixels that are not the background.
                             if (
-                                (Math.Abs(b - cr) >= fixedBetweenValue) ||
-                                (Math.Abs(cb - r) >= fixedBetweenValue) ||
+                                (Math.Abs(r - cr) >= fixedBetweenValue) ||
+                                (Math.Abs(cb - b) >= fixedBetweenValue) ||
                                 (Math.Abs(cg - g) >= fixedBetweenValue)
                                 )
                             {
-                                columnSums[y]++;
+                                rowSums[y]++;
                             }
                         }
                         pp += bitmapData.Stride;
@@ -904,12 +884,11 @@ namespace Ixnetix
                 }
                 bitmap.UnlockBits(bitmapData);
                 List<Range> rowRanges = new List<Range>();
-                List<Range> columnRanges = new List<Range>();
                 int startIndex = -1; int endIndex = -1;
 
-                for (int i = 0; i < columnSums.Length; i++)
+                for (int i = 0; i < rowSums.Length; i++)
                 {
-                    if (columnSums[i] >= threshold)
+                    if (rowSums[i] >= threshold)
                     {
                         if (startIndex == -1)
                         {
@@ -958,14 +937,10 @@ namespace Ixnetix
                 var width = bitmap.Width; var height = bitmap.Height;
                 System.Drawing.Imaging.BitmapData bitmapData = bitmap.LockBits(new Rectangle(0, 0, bitmap.Width, bitmap.Height),
                                                              System.Drawing.Imaging.ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
-                var upperSystemIndentCaption = System.Windows.Forms.SystemInformation.CaptionHeight + 20;
-                // The array is indexed by x, one counter per column, even though its name suggests
-                // rows.
                 int[] columnSums = new int[bitmap.Width]; //clm sums
                 unsafe
                 {
                     IntPtr ptr = bitmapData.Scan0;
-                    int bytes = bitmapData.Stride;
 
                     //Если ранг нулевой: то все данные равны 0, чтобы не взять не то
                     int start = 0;
@@ -992,17 +967,17 @@ namespace Ixnetix
                     {
                         for (int x = 0; x < width; x++)
                         {
-                            byte r = *(p++);
-                            byte g = *(p++);
                             byte b = *(p++);
+                            byte g = *(p++);
+                            byte r = *(p++);
 
                             // The lower bound is exclusive and the upper one inclusive. With no
                             // rangeYLimit, start is 0 and end is the height, so row 0 is never
                             // counted.
                             if (
                                 (y > start && y <= end) &&
-                                    (Math.Abs(b - cr) < fixedBetweenValue) &&
-                                    (Math.Abs(cb - r) < fixedBetweenValue) &&
+                                    (Math.Abs(r - cr) < fixedBetweenValue) &&
+                                    (Math.Abs(cb - b) < fixedBetweenValue) &&
                                     (Math.Abs(cg - g) < fixedBetweenValue)
                                 )
                             {
