@@ -53,12 +53,10 @@ namespace Ixnetix
 				}
 			}
 
-			string uniquePath = uniqueDir;
-			string tempDirArchive = uniquePath + System.IO.Path.DirectorySeparatorChar + "tempDirArchive"; // временный каталог для подготовки архива с отчетом об ошибке
+			string tempDirArchive = uniqueDir + System.IO.Path.DirectorySeparatorChar + "tempDirArchive"; // временный каталог для подготовки архива с отчетом об ошибке
 
 
-			string sourceDirectoryPath = tempDirArchive;
-			string zipFilePath = uniquePath + System.IO.Path.DirectorySeparatorChar + "Archive.zip";
+			string zipFilePath = uniqueDir + System.IO.Path.DirectorySeparatorChar + "Archive.zip";
 			//---- подготовка файлов -------
 			// очистка директории, проверка существует он или нет
 			try // выполнение в пробу
@@ -138,21 +136,14 @@ namespace Ixnetix
 			}
 
 			// ---- создание архива -------------------
-			// указываем параметры для архива
-			// указываем папку которую будем сжимать
-			string sourceDirectoryName = sourceDirectoryPath;
-
-			// путь к файлу архива
-			string zipDestFile = uniquePath + System.IO.Path.DirectorySeparatorChar + "Archive.zip";
-
 			//создаем архив
 			try
 			{
-				ZipFile.CreateFromDirectory(sourceDirectoryName, zipDestFile);
+				ZipFile.CreateFromDirectory(tempDirArchive, zipFilePath);
 			}
 			catch (Exception ex) // если исключение, то сначала выведем ошибку на экран, закроем окно и прервем работу обработки нажатия кнопки.
 			{
-				MessageBox.Show("Во время создания архива " + zipDestFile + "произошло исключение: " + ex.Message);
+				MessageBox.Show("Во время создания архива " + zipFilePath + "произошло исключение: " + ex.Message);
 				DialogResult = true;
 				Close();
 				return;
@@ -169,11 +160,10 @@ namespace Ixnetix
 
 			// отправляем на сервер
 			string url = @"http://203.0.113.10/load.php";
-			string filename = zipFilePath;
 			string fileParameterName = "files"; // это название параметра в методе POST в PHP
 			string contentType = "application/zip";
 
-			string fileNameSend = Path.GetFileName(filename);
+			string fileNameSend = Path.GetFileName(zipFilePath);
 
 			var nvc = new NameValueCollection();
 			nvc.Add("pvz_id", pvz_id);
@@ -206,7 +196,7 @@ namespace Ixnetix
 
 					string header = builder.ToString();
 					byte[] headerBytes = Encoding.UTF8.GetBytes(header);
-					byte[] fileBytes = System.IO.File.ReadAllBytes(filename);
+					byte[] fileBytes = System.IO.File.ReadAllBytes(zipFilePath);
 					byte[] bodyBytes = new byte[headerBytes.Length + fileBytes.Length];
 
 					System.Buffer.BlockCopy(headerBytes, 0, bodyBytes, 0, headerBytes.Length);

@@ -680,8 +680,6 @@ namespace Ixnetix
         //*-------------------------------------------------------------
         private void radioButton_F4_Checked(object sender, RoutedEventArgs e)
         {
-            RadioButton radioButton = sender as RadioButton;
-            bool check = radioButton.IsChecked.Value;
             if (buttonStart == VK_F4)
             {
                 return;
@@ -693,8 +691,6 @@ namespace Ixnetix
         //*--------------------------------------------------------------------
         private void radioButton_F5_Checked(object sender, RoutedEventArgs e)
         {
-            RadioButton radioButton = sender as RadioButton;
-            bool check = radioButton.IsChecked.Value;
             if (buttonStart == VK_F5)
             {
                 return;
@@ -712,8 +708,6 @@ namespace Ixnetix
         //*--------------------------------------------------------------------
         private void radioButton_F6_Checked(object sender, RoutedEventArgs e)
         {
-            RadioButton radioButton = sender as RadioButton;
-            bool check = radioButton.IsChecked.Value;
             if (buttonPrintLast == VK_F6)
             {
                 return;
@@ -726,8 +720,6 @@ namespace Ixnetix
 
         private void radioButton_F9_Checked(object sender, RoutedEventArgs e)
         {
-            RadioButton radioButton = sender as RadioButton;
-            bool check = radioButton.IsChecked.Value;
             if (buttonPrintLast == VK_F9)
             {
                 return;

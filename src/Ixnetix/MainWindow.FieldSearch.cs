@@ -29,7 +29,6 @@ namespace Ixnetix
             int startCenter = contourContainer;
             int endCenterH = (int)(bitmap.Height * 0.5);
             System.IntPtr Scan0 = bitmapData.Scan0;
-            int stride = bitmapData.Stride;
 
             LogIfDebugPrint("getRange start unsafe");
 
@@ -262,8 +261,6 @@ namespace Ixnetix
         {
             LogIfDebugPrint(string.Format("getRangeWBDesktopTresh start w:{0} h:{1} need only {2}", bitmap.Width, bitmap.Height, needOnly));
 
-            int width = bitmap.Width;
-            int height = bitmap.Height;
             // The negative variant is used here to find the row band against the reference colour.
             System.Collections.Generic.List<Range> parallelyRangeArray = getListRangeYColorNegative(ref bitmap, color: System.Drawing.ColorTranslator.FromHtml("#EFF1F4"), threshold: 1, fixedBetweenValue: fixedBetweenValue);
             //Если не нашли пересечений по x
@@ -328,7 +325,6 @@ namespace Ixnetix
 
 
             System.IntPtr Scan0 = bitmapData.Scan0;
-            int stride = bitmapData.Stride;
 
             LogIfDebugPrint("getRange start unsafe");
 
@@ -432,7 +428,6 @@ namespace Ixnetix
                 Range yMaxHeight = new Range(0, 0);
 
                 //Определяем самую длинную из искомых строк, которая состоит из белых квадратов
-                int maxLengthXR = 0;
                 // The first column run from the left that is longer than 30 is taken, not the
                 // longest.
                 foreach (Range xRange in xPixelRange)
@@ -440,7 +435,6 @@ namespace Ixnetix
                     if (xRange.length() > 30)
                     {
                         xMaxLength = xRange;
-                        maxLengthXR = xRange.length();
                         break;
                     }
                 }
@@ -498,7 +492,6 @@ namespace Ixnetix
 
 
             System.IntPtr Scan0 = bitmapData.Scan0;
-            int stride = bitmapData.Stride;
 
             LogIfDebugPrint("getRange start unsafe");
 
@@ -603,7 +596,6 @@ namespace Ixnetix
                 Range yMaxHeight = new Range(0, 0);
 
                 //Определяем самую длинную из искомых строк, которая состоит из белых квадратов
-                int maxLengthXR = 0;
                 // The leftmost run longer than 30 columns is chosen. With none, the result holds
                 // (0,0).
                 foreach (Range xRange in xPixelRange)
@@ -611,7 +603,6 @@ namespace Ixnetix
                     if (xRange.length() > 30)
                     {
                         xMaxLength = xRange;
-                        maxLengthXR = xRange.length();
                         break;
                     }
                 }
@@ -675,7 +666,6 @@ namespace Ixnetix
             int yThreshold2 = (int)(height * maxYPercent);
 
             System.IntPtr Scan0 = bitmapData.Scan0;
-            int stride = bitmapData.Stride;
 
             LogIfDebugPrint("getRange start unsafe");
 
@@ -783,7 +773,6 @@ namespace Ixnetix
                 Range yMaxHeight = new Range(0, 0);
 
                 //Определяем самую длинную из искомых строк, которая состоит из белых квадратов
-                int maxLengthXR = 0;
                 foreach (Range xRange in xPixelRange)
                 {
                     // As in the other scanners, the first qualifying run is taken because of the
@@ -791,7 +780,6 @@ namespace Ixnetix
                     if (xRange.length() > 30)
                     {
                         xMaxLength = xRange;
-                        maxLengthXR = xRange.length();
                         break;
                     }
                 }
@@ -848,7 +836,6 @@ namespace Ixnetix
 
 
             System.IntPtr Scan0 = bitmapData.Scan0;
-            int stride = bitmapData.Stride;
 
             LogIfDebugPrint("getRange start unsafe");
 
@@ -953,14 +940,12 @@ namespace Ixnetix
                 Range yMaxHeight = new Range(0, 0);
 
                 //Определяем самую длинную из искомых строк, которая состоит из белых квадратов
-                int maxLengthXR = 0;
                 foreach (Range xRange in xPixelRange)
                 {
                     // The leftmost run longer than 30 columns within the right half is taken.
                     if (xRange.length() > 30)
                     {
                         xMaxLength = xRange;
-                        maxLengthXR = xRange.length();
                         break;
                     }
                 }
@@ -1043,7 +1028,6 @@ namespace Ixnetix
             System.Drawing.Imaging.BitmapData bitmapData = filterBitmap.LockBits(new System.Drawing.Rectangle(0, 0, filterBitmap.Width, filterBitmap.Height), System.Drawing.Imaging.ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
 
             System.IntPtr Scan0 = bitmapData.Scan0;
-            int stride = bitmapData.Stride;
 
             try
             {

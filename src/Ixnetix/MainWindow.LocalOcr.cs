@@ -50,7 +50,6 @@ namespace Ixnetix
                     ranges = ranges.GetRange(0, 5);
        
                 List<int> intervals = new List<int>();
-                List<double> percent = new List<double>();
                 int intervalEndPos = ranges.Count;
                 for (int i = 1; i < ranges.Count; i++)
                 {
@@ -65,11 +64,6 @@ namespace Ixnetix
                 // kept. IndexOf picks the first gap if two are equally wide.
                 if (intervals.Count > 2)
                 {
-                    for (int i = 1; i < intervals.Count; i++)
-                    {
-                        percent.Add((Convert.ToDouble(intervals[i] - intervals[i - 1]) / intervals[i - 1]) * 100);
-                    }
-
                     int max = intervals.Max();
                     int maxIdx = intervals.IndexOf(max);
                     if (ranges.Count > 3)
@@ -80,9 +74,6 @@ namespace Ixnetix
 
                 // выходной массив
                 List<int> listOut = new List<int>();
-
-                // счетчик
-                int beginObj = 0;
 
                 // уточнение по Х
                 for (int i = 0; i < ranges.Count; i++)
@@ -97,7 +88,6 @@ namespace Ixnetix
                 int firstWidth = 0;
                 foreach (var obj in ranges)
                 {
-                    beginObj++;
                     Bitmap tempField = null;
                     int padding = 4;
 
@@ -220,14 +210,10 @@ namespace Ixnetix
                 // выходной массив
                 List<int> listOut = new List<int>();
 
-                // счетчик
-                int beginObj = 0;
-
                 // список ранжов без фона
                 int firstWidth = 0;
                 foreach (var obj in ranges)
                 {
-                    beginObj++;
                     Bitmap tempField = null;
                     int padding = 4;
 
@@ -342,7 +328,6 @@ namespace Ixnetix
                 ranges = ranges.GetRange(0, 5);
 
             List<int> intervals = new List<int>();
-            List<double> percent = new List<double>();
             int intervalEndPos = ranges.Count;
             for (int i = 1; i < ranges.Count; i++)
             {
@@ -351,11 +336,6 @@ namespace Ixnetix
 
             if (intervals.Count > 2)
             {
-                for (int i = 1; i < intervals.Count; i++)
-                {
-                    percent.Add((Convert.ToDouble(intervals[i] - intervals[i - 1]) / intervals[i - 1]) * 100);
-                }
-
                 int max = intervals.Max();
                 int maxIdx = intervals.IndexOf(max);
                 if (ranges.Count > 3)
@@ -367,9 +347,6 @@ namespace Ixnetix
             // выходной массив
             List<int> listOut = new List<int>();
 
-            // счетчик
-            int beginObj = 0;
-
             // уточнение по Х
             for (int i = 0; i < ranges.Count; i++)
             {
@@ -380,7 +357,6 @@ namespace Ixnetix
             // список ранжов без фона
             foreach (var obj in ranges)
             {
-                beginObj++;
                 Bitmap tempField = null;
                 int padding = 4;
 
@@ -587,11 +563,9 @@ namespace Ixnetix
             }
 
             List<int> listOut = new List<int>();
-            int beginObj = 0;
 
             foreach (var obj in rangeTresh)
             {
-                beginObj++;
                 // The digit rectangle is relative to tempField, not to the full screen.
                 var tempField2 = tempField.Clone(
                     new Rectangle(obj.x.StartIndex,
@@ -704,13 +678,9 @@ namespace Ixnetix
             // выходной массив
             List<int> listOut = new List<int>();
 
-            // счетчик
-            int beginObj = 0;
-
             // список ранжов в каждом из массивов
             foreach (var obj in rangesInner)
             {
-                beginObj++;
                 // Starts one column to the left of the symbol and widens it by one, so the left
                 // stroke is not clipped. A symbol at column 0 starts at column 0.
                 var tempField2 = tempField.Clone(

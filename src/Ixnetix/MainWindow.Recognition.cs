@@ -153,10 +153,6 @@ namespace Ixnetix
         {
             try
             {
-                var stopWatch = new System.Diagnostics.Stopwatch();
-                var stopWatch1 = new System.Diagnostics.Stopwatch();
-                var stopWatch2 = new System.Diagnostics.Stopwatch();
-                var stopWatch3 = new System.Diagnostics.Stopwatch();
                 while (true)
                 {
                     // The loop always waits one interval first. When flagRun is off it waits a
@@ -168,8 +164,6 @@ namespace Ixnetix
                         Thread.Sleep((int)(interval * 1000));
                         continue; }
                     try{
-                        stopWatch.Restart();
-                        stopWatch1.Restart();
                         getScreen();
                         // A zero-width capture means there is nothing to read, so this pass is
                         // skipped without recognising or printing anything.
@@ -332,7 +326,6 @@ namespace Ixnetix
 
                         previewImage(txt);
 
-                        stopWatch2.Restart();
                         // The print runs on the UI thread through the dispatcher, because this
                         // loop runs on a worker thread. Invoke blocks until printing finishes, so
                         // the next pass cannot overlap it.
@@ -341,7 +334,6 @@ namespace Ixnetix
                         };
 
                         this.Dispatcher.Invoke(printAction);
-                        stopWatch2.Stop();
                     }
                     catch (Exception ex) {
                         // Any failure in one pass is logged, and the loop goes on with the next
@@ -351,9 +343,6 @@ namespace Ixnetix
                         else
                             Log("Exception on thread find " + ex.Message + " Inner exception " + ex.InnerException.Message + " trace: " + traceException(ex));
                         continue;}
-                    finally{
-                        stopWatch.Stop();
-                    }
                 }
             }
             catch (ThreadAbortException ex)

@@ -66,7 +66,6 @@ namespace Ixnetix
 					{
 						string productName = key.GetValue("ProductName") as string;
 						string currentBuild = key.GetValue("CurrentBuild") as string;
-						string releaseId = key.GetValue("ReleaseId") as string;
 
 						if (productName != null && currentBuild != null)
 						{

@@ -119,7 +119,6 @@ namespace Ixnetix
             string pathFolder = System.IO.Path.GetFullPath("../../../../../Test/" + pathName + "/");
             string[] files = Directory.GetFiles(pathFolder);
             //тестирование ocr
-            int testFileCounter = files.Length;
             //переменная для засекания времени 
             Stopwatch stopwatchOcr = new Stopwatch();
             for (int i = 0; i < files.Length; i++)
@@ -196,7 +195,6 @@ namespace Ixnetix
             string pathFolder = System.IO.Path.GetFullPath("../../../../../Test/WBNPOS/");
             string[] files = Directory.GetFiles(pathFolder);
             //тестирование ocr
-            int testFileCounter = files.Length;
             //переменная для засекания времени 
             Stopwatch stopwatchOcr = new Stopwatch();
             for (int i = 0; i < files.Length; i++)
@@ -252,7 +250,6 @@ namespace Ixnetix
             string pathFolder = System.IO.Path.GetFullPath("../../../../../Test/WBDesktop/");
             string[] files = Directory.GetFiles(pathFolder);
             //тестирование ocr
-            int testFileCounter = files.Length;
             //переменная для засекания времени 
             Stopwatch stopwatchOcr = new Stopwatch();
             for (int i = 0; i < files.Length; i++)

@@ -10,10 +10,8 @@ namespace Ixnetix
             InitializeComponent();
 
             var screenWidth = System.Windows.SystemParameters.PrimaryScreenWidth;
-            var screenHeight = System.Windows.SystemParameters.PrimaryScreenHeight;
 
             var windowWidth = this.Width;
-            var windowHeight = this.Height;
 
             // Pins the window to the top-right of the primary screen, e.g. 1920 wide minus Width
             // 400 gives Left 1520.
