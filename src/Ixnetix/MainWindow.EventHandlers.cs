@@ -574,8 +574,7 @@ namespace Ixnetix
 
         private void comboBox_typeShtrih_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            int mode = (sender as ComboBox).SelectedIndex;
-            saveSettings("comboBox_typeShtrih", mode.ToString());
+            saveSettings("comboBox_typeShtrih", (sender as ComboBox).SelectedIndex.ToString());
             regenerateBarCodePreview();
         }
 

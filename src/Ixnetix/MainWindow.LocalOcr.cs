@@ -1097,9 +1097,9 @@ namespace Ixnetix
             // Only presses within the top 5 % of the window height start a drag, e.g. the top 30
             // px of a 600 px window. DragMove is valid here because this handler runs while the
             // left button is down.
-            double HeaderPercent = this.Height * 0.05;
+            double headerHeight = this.Height * 0.05;
             var pos = e.GetPosition(this);
-            if (pos.Y <= HeaderPercent)
+            if (pos.Y <= headerHeight)
                 this.DragMove();
         }
     }

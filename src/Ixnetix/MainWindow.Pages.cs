@@ -129,10 +129,10 @@ namespace Ixnetix
                     if (label_available < 500)
                     {
                         Log($"button_login_Click prepend notification");
-                        MessageBoxNotification ev = new MessageBoxNotification("Информация ", $"Запас этикеток к печати заканчивается, передайте руководителю чтобы пополнил меня, ваша Ячейка.");
-                        ev.Owner = this;
+                        MessageBoxNotification messageBoxNotification = new MessageBoxNotification("Информация ", $"Запас этикеток к печати заканчивается, передайте руководителю чтобы пополнил меня, ваша Ячейка.");
+                        messageBoxNotification.Owner = this;
                         Log($"button_login_Click show dialog");
-                        ev.ShowDialog();
+                        messageBoxNotification.ShowDialog();
                         Log($"button_login_Click end dialog");
                     }
 
@@ -554,7 +554,7 @@ namespace Ixnetix
 
             try
             {
-                string textBlock_pole_1_text = "";
+                string ocrText = "";
 
                 // Each mode uses its own OCR routine and a colour that belongs to that
                 // marketplace's screen, with local and remote variants. If the mode matches none
@@ -564,66 +564,66 @@ namespace Ixnetix
                         case MARKETPLACE_MODE.WILDBERRIES_NPOS:
                             if (isRemoteOcr)
                             {
-                                textBlock_pole_1_text = ocrFromBitmapWildberriesNPOSRemote(ref screenshot, "#000000");
+                                ocrText = ocrFromBitmapWildberriesNPOSRemote(ref screenshot, "#000000");
                             }
                             else
                             {
-                                textBlock_pole_1_text = ocrFromBitmapWildberriesNPOS(ref screenshot, "#000000");
+                                ocrText = ocrFromBitmapWildberriesNPOS(ref screenshot, "#000000");
                             }
                             break;
                         case MARKETPLACE_MODE.WILDBERRIES_NPOS_PLUS:
                             if (isRemoteOcr)
                             {
-                                textBlock_pole_1_text = ocrFromBitmapWildberriesNPOSPlusRemote(ref screenshot, "#8f46db", false);
+                                ocrText = ocrFromBitmapWildberriesNPOSPlusRemote(ref screenshot, "#8f46db", false);
                             }
                             else
                             {
-                                textBlock_pole_1_text = ocrFromBitmapWildberriesNPOSPlus(ref screenshot, "#8f46db");
+                                ocrText = ocrFromBitmapWildberriesNPOSPlus(ref screenshot, "#8f46db");
                             }
                             break;
                         case MARKETPLACE_MODE.WILDBERRIES_DESKTOP:
                             if (isRemoteOcr)
                             {
-                                textBlock_pole_1_text = ocrFromBitmapWildberriesDesktopRemote(ref screenshot, "#EFF1F4");
+                                ocrText = ocrFromBitmapWildberriesDesktopRemote(ref screenshot, "#EFF1F4");
                             }
                             else
                             {
-                                textBlock_pole_1_text = ocrFromBitmapWildberriesDesktop(ref screenshot, "#EFF1F4");
+                                ocrText = ocrFromBitmapWildberriesDesktop(ref screenshot, "#EFF1F4");
                             }
                             break;                            
                         case MARKETPLACE_MODE.OZON:
                             if (isRemoteOcr)
                             {
-                                textBlock_pole_1_text = ocrFromBitmapOzonRemote(ref screenshot, "#CDDCE0");
+                                ocrText = ocrFromBitmapOzonRemote(ref screenshot, "#CDDCE0");
                             }
                             else
                             {
-                                textBlock_pole_1_text = ocrFromBitmapOzon(ref screenshot, "#CDDCE0");
+                                ocrText = ocrFromBitmapOzon(ref screenshot, "#CDDCE0");
                             }
                             break;
                         case MARKETPLACE_MODE.YANDEX:
                             if (isRemoteOcr)
                             {
-                                textBlock_pole_1_text = ocrFromBitmapYMRemote(ref screenshot, "#FFCC00", false);
+                                ocrText = ocrFromBitmapYMRemote(ref screenshot, "#FFCC00", false);
                             }
                             else
                             {
-                                textBlock_pole_1_text = ocrFromBitmapYM(ref screenshot, "#FFCC00", false);
+                                ocrText = ocrFromBitmapYM(ref screenshot, "#FFCC00", false);
                             }
                             break;
                         case MARKETPLACE_MODE.YANDEX_PARTNER:
                             if (isRemoteOcr)
                             {
-                                textBlock_pole_1_text = ocrFromBitmapYMPartnerRemote(ref screenshot, "#209a6c", false);
+                                ocrText = ocrFromBitmapYMPartnerRemote(ref screenshot, "#209a6c", false);
                             }
                             else
                             {
-                                textBlock_pole_1_text = ocrFromBitmapYMPartner(ref screenshot, "#209a6c", false);
+                                ocrText = ocrFromBitmapYMPartner(ref screenshot, "#209a6c", false);
                             }
                             break;
                 }
                 // Both an empty result and "0" count as no cell number.
-                if (textBlock_pole_1_text == "" || textBlock_pole_1_text == "0") 
+                if (ocrText == "" || ocrText == "0") 
                 {
                     if (interactive)
                     {
@@ -639,9 +639,9 @@ namespace Ixnetix
                 }
                 // Only a real number replaces textTicketLast, so "print last" keeps the previous
                 // good number after a failed pass.
-                textTicketLast = textBlock_pole_1_text;
+                textTicketLast = ocrText;
                 
-                previewImage(textBlock_pole_1_text);
+                previewImage(ocrText);
 
                 if (interactive)
                 {
