@@ -303,7 +303,7 @@ namespace Ixnetix
             return rangeMultiple;
         }
         /// <summary>
-        /// Получение квадрата поля в Ozon which состоит из белых пикселей
+        /// Получение квадрата поля в Ozon которое состоит из белых пикселей
         /// Проверялка цвета: https://htmlcolors.com/color-picker
         /// </summary>
         private unsafe System.Collections.Generic.List<RangeStruct> getRangeNPOS(System.Drawing.Bitmap bitmap, System.Drawing.Color color, bool needOnly = true)
@@ -476,7 +476,7 @@ namespace Ixnetix
             return new System.Collections.Generic.List<RangeStruct>();
         }
         /// <summary>
-        /// Получение квадрата поля в WB which состоит из белых пикселей
+        /// Получение квадрата поля в WB которое состоит из белых пикселей
         /// Проверялка цвета: https://htmlcolors.com/color-picker
         /// </summary>
         private unsafe System.Collections.Generic.List<RangeStruct> getRange(System.Drawing.Bitmap bitmap, System.Drawing.Color color, bool needOnly = true)

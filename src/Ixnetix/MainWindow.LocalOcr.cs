@@ -835,8 +835,7 @@ namespace Ixnetix
                 if (test)
                     listDebugBitmap.Add(tempSymbol);
 
-                string outTextSymbol = "";
-                outTextSymbol = ocrLast(tempSymbol);
+                string outTextSymbol = ocrLast(tempSymbol);
                 if (!test)
                     tempSymbol.Dispose();
                 // A symbol that does not parse is logged and skipped, and reading continues with
@@ -1001,8 +1000,7 @@ namespace Ixnetix
                 if (test)
                     listDebugBitmap.Add(tempSymbol);
 
-                string outTextSymbol = "";
-                outTextSymbol = ocrLast(tempSymbol);
+                string outTextSymbol = ocrLast(tempSymbol);
                 if (!test)
                     tempSymbol.Dispose();
                 LogIfDebugPrint($"Обработка символа {cntOuts}, распознано: {outTextSymbol}");

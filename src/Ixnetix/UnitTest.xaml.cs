@@ -53,8 +53,7 @@ namespace Ixnetix
         }
 
         /// <summary>
-        /// categories[0] is pass and categories[1] is unpass. testWBDesktop indexes them by
-        /// position, so the add order in Window_Loaded must stay.
+        /// categories[0] is pass and categories[1] is unpass, in the order the TreeView shows them.
         /// </summary>
         ObservableCollection<Category> categories;
         Category pass;
@@ -277,7 +276,7 @@ namespace Ixnetix
                 {
                     this.Dispatcher.Invoke(() =>
                     {
-                        categories[1].Files.Add(new Ixnetix.File { FileName = files[i], TimeInMilliseconds = (int)stopwatchOcr.Elapsed.TotalMilliseconds, ResultText = rezult });
+                        unpass.Files.Add(new Ixnetix.File { FileName = files[i], TimeInMilliseconds = (int)stopwatchOcr.Elapsed.TotalMilliseconds, ResultText = rezult });
                         AssertTestCount++;
                     });
                 }
@@ -285,7 +284,7 @@ namespace Ixnetix
                 {
                     this.Dispatcher.Invoke(() =>
                     {
-                        categories[0].Files.Add(new Ixnetix.File { FileName = files[i], TimeInMilliseconds = (int)stopwatchOcr.Elapsed.TotalMilliseconds, ResultText = rezult });
+                        pass.Files.Add(new Ixnetix.File { FileName = files[i], TimeInMilliseconds = (int)stopwatchOcr.Elapsed.TotalMilliseconds, ResultText = rezult });
                         PassedTestCount++;
                     });
 
