@@ -1122,8 +1122,7 @@ namespace Ixnetix
             Log("Update");
             // Every .tmp file that GetTempFileName creates is deleted right away; only its name is
             // used.
-            string tempFilePath = System.IO.Path.GetTempFileName();
-            System.IO.File.Delete(tempFilePath);
+            string tempFilePath;
 
             do
             {
